@@ -1,0 +1,45 @@
+using NorsaVio.Base.AppFSM;
+using NorsaVio.UI;
+using NorsaVio.UI.Chat;
+using NorsaVio.UI;
+using NorsaVio.UI.Battle;
+using Zenject;
+using NorsaVio.Battle;
+using NorsaVio.UI.Container;
+
+namespace NorsaVio.Base.AppFSM
+{
+	/// <summary>
+	/// Screen state for the chat panel. Battle panel and battle view are not touched, so a battle
+	/// view stays visible behind chat.
+	/// </summary>
+	public class UIChatState : IAppState
+    {
+        [Inject] readonly ChatPanel            _chatPanel;
+        [Inject] readonly MapPanel             _mapPanel;
+        [Inject] readonly UIOverlay            _uiOverlay;
+        [Inject] readonly LoginPanel           _loginPanel;
+        [Inject] readonly BagPanel             _bagPanel;
+        [Inject] readonly MagicPanel           _magicPanel;
+        [Inject] readonly ContainerPanel       _container;
+        [Inject] readonly AbilsPanel          _abilsPanel;
+
+		public void Enter()
+        {
+            _chatPanel.Show(true);
+            _mapPanel.Show(false);
+            _uiOverlay.Show(false);
+            _loginPanel.Show(false);
+            _bagPanel.Show(false);
+            _magicPanel.Show(false);
+            _container.Show(false);
+            _abilsPanel.Show(false);
+        }
+
+        public void Exit()
+        {
+			// Exit leaves every other panel as Enter set it.
+			_chatPanel.Show(false);
+        }
+	}
+}

@@ -1,0 +1,24 @@
+using NorsaVio.Environment.Pools;
+using UnityEngine;
+
+namespace NorsaVio.Environment.Map.Object.Interactive
+{
+    /// <summary>
+    /// Base class for gatherable objects; the id is derived from their world position.
+    /// </summary>
+    public class ObjectInteractive : PoolingObject
+    {
+        public static int GetId(float x, float y)
+        {
+            // The id comes from the text of the two numbers joined together. Different pairs can
+            // yield the same text, for example (1, 23) and (12, 3).
+            var res = string.Format("{0}{1}", x, y);
+            return res.GetHashCode();
+        }
+
+        public void DisposeItem()
+        {
+            Destroy(gameObject);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using JetBrains.Annotations;
+using UnityEngine;
+
+namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
+{
+    /// <summary>
+    /// Explicit values starting at 1, so 0 matches no format.
+    /// </summary>
+    [UsedImplicitly]
+    public enum BundleFormat
+    {
+        GameObject = 1,
+        Texture    = 2,
+        Text       = 3
+    }
+}
