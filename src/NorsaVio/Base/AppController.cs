@@ -35,7 +35,7 @@ using NorsaVio.Services;
 using NorsaVio.Services.Authorization;
 using NorsaVio.UI;
 using NorsaVio.UI.MessageDialog;
-using NorsaVio.UI.MessageDialog.MessageDialogButton;
+using static NorsaVio.UI.MessageDialog.MessageDialogButton;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -231,18 +231,16 @@ namespace NorsaVio.Base
             }
             else
             {
-                if (_spawnedObjects.ContainsKey(itemId))
-                {
-                    SetTreeLevel(itemId, level);
-                }
+                SetTreeLevel(itemId, level);
             }
         }
 
         private void SetTreeLevel(int id, int level)
         {
-            if (_spawnedObjects.ContainsKey(id))
+            Tree tree = _treesHandler.TryGetItemByHash(id);
+            if (tree)
             {
-                (_spawnedObjects[id] as Tree)?.SetLevel(level);
+                tree.SetLevel(level);
             }
         }
 
@@ -996,6 +994,12 @@ namespace NorsaVio.Base
             
             if (item == null)
                 item = _chestsHandler.TryGetItemByHash(hash);
+
+            if (item == null)
+                item = _treesHandler.TryGetItemByHash(hash);
+
+            if (item == null)
+                item = _stonesHandler.TryGetItemByHash(hash);
             
             if (item)
             {
@@ -1007,7 +1011,9 @@ namespace NorsaVio.Base
                 {
                     if (!_mushroomsHandler.TryRemoveObject(hash))
                     if (!_chestsHandler.TryRemoveObject(hash))
-                        _herbsHandler.TryRemoveObject(hash);
+                    if (!_herbsHandler.TryRemoveObject(hash))
+                    if (!_treesHandler.TryRemoveObject(hash))
+                        _stonesHandler.TryRemoveObject(hash);
                 }
             }
             else
@@ -1047,7 +1053,9 @@ namespace NorsaVio.Base
             yield return new WaitForSeconds(delay);
             if (!_mushroomsHandler.TryRemoveObject(hash))
                 if (!_chestsHandler.TryRemoveObject(hash))
-                    _herbsHandler.TryRemoveObject(hash);
+                    if (!_herbsHandler.TryRemoveObject(hash))
+                        if (!_treesHandler.TryRemoveObject(hash))
+                            _stonesHandler.TryRemoveObject(hash);
         }
 
         private void UpdatePlayer(LocalPlayerController player)

@@ -12,6 +12,7 @@ using NorsaVio.Environment.Weather.TimeDay;
 using NorsaVio.Gameplay;
 using NorsaVio.Gameplay.Sailing;
 using NorsaVio.Helpers;
+using NorsaVio.Launcher;
 using NorsaVio.Network;
 using NorsaVio.Services;
 using NorsaVio.Services.Authorization;
@@ -123,7 +124,10 @@ namespace NorsaVio.Base
             Container.BindInterfacesAndSelfTo<StandaloneInputManager>().AsSingle();
             // Consumers depend on IBattleVisualizer. The concrete component comes from one
             // instance of the prefab.
-            Container.Bind<IBattleVisualizer>().To<UIBattleVisualizer>().FromComponentInNewPrefab(_uiBattleVisualizerPrefab).AsSingle();
+            if (LauncherSettings.Settings.BattleType != 0)
+                Container.Bind<IBattleVisualizer>().To<WorldSpaceBattleVisualizer>().FromComponentInNewPrefab(_worldSpaceBattle).AsSingle();
+            else
+                Container.Bind<IBattleVisualizer>().To<UIBattleVisualizer>().FromComponentInNewPrefab(_uiBattleVisualizerPrefab).AsSingle();
             
             //bind states
             Container.Bind<ApplicationFSM>().AsSingle();

@@ -38,7 +38,7 @@ namespace NorsaVio.Base
         /// Sends the error to analytics, logs it, shows it with any advice lines appended, and
         /// restarts the 3-second countdown.
         /// </summary>
-        public void ShowMessage(string err, string[] errors)
+        public void ShowMessage(string err, string[] errors = null)
         {
             Analytics.CustomEvent("APIError", new Dictionary<string, object>
             {

@@ -28,13 +28,15 @@ namespace NorsaVio.Battle
         private Action<string> _castToEnemy;
         private Action<Vector2Int> _castToCell;
 
-        public BattleController(SessionController sessionController, MagicPanel magicPanel)
+        public BattleController(SessionController sessionController, MagicPanel magicPanel, AbilsPanel abilsPanel)
         {
             _sessionController = sessionController;
             sessionController.MessageReceived += OnMessageReceived;
 
             magicPanel.SelectCellToCast += OnSelectTargetCell;
             magicPanel.SelectEnemyToCast += OnSelectTargetEnemy;
+            abilsPanel.SelectCellToCast += OnSelectTargetCell;
+            abilsPanel.SelectEnemyToCast += OnSelectTargetEnemy;
 
         }
 

@@ -29,6 +29,7 @@ namespace NorsaVio.Gameplay
         public SailingController.Settings SailingConfig;
         public NorsaVio.Services.Authorization.Settings AuthorizationConfig;
         public NorsaVio.Environment.Weather.Settings WeatherSettings;
+        public NorsaVio.Environment.Weather.Lightning.Settings LightningSettings;
         public NorsaVio.Environment.Map.Object.Decoration.Mountain.Provider.Settings MountainsProviderSettings;
 
         /// <summary>
@@ -56,6 +57,7 @@ namespace NorsaVio.Gameplay
             Container.BindInstance(SailingConfig);
             Container.BindInstance(AuthorizationConfig);
             Container.BindInstance(WeatherSettings);
+            Container.BindInstance(LightningSettings);
             Container.BindInstance(MountainsProviderSettings);
         }
 

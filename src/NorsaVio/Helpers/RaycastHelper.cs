@@ -77,7 +77,7 @@ namespace NorsaVio.Helpers
         /// Returns the first hit collider carrying a component of type T, regardless of layer. Hits
         /// are unordered, so with several matches the result can be any one of them.
         /// </summary>
-        public static T GetObject<T>(Vector3 position) where T : class
+        public static T GetObject<T>(this Vector3 position) where T : class
         {
             var raycastAll = Physics.RaycastAll(position + Vector3.up * 100, -Vector3.up);
 

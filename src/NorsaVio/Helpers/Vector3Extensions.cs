@@ -19,7 +19,7 @@ namespace NorsaVio.Helpers
         /// <summary>
         /// A null or short array yields Vector3.zero. Unparseable strings throw.
         /// </summary>
-        public static Vector3 StringArrayToVector3(string[] arr)
+        public static Vector3 StringArrayToVector3(this string[] arr)
         {
             if(arr == null || arr.Length < 3)
                 return Vector3.zero;

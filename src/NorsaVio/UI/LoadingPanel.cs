@@ -20,6 +20,12 @@ namespace NorsaVio.UI
             ProgressLoadingAssets.OnUpdateStatus += UpdateStatus;
         }
 
+        private void OnDisable()
+        {
+            ProgressLoadingAssets.OnSuccess -= LoadingSuccess;
+            ProgressLoadingAssets.OnUpdateStatus -= UpdateStatus;
+        }
+
         private void LoadingSuccess()
         {
             _appFsm.ChangeState(_loginState);

@@ -11,7 +11,7 @@ using Zenject;
 using UnityEngine;
 using NorsaVio.UI.MessageDialog;
 using NorsaVio.Gameplay;
-using NorsaVio.UI.MessageDialog.MessageDialogButton;
+using static NorsaVio.UI.MessageDialog.MessageDialogButton;
 
 
 namespace NorsaVio.Services.Authorization

@@ -98,7 +98,7 @@ namespace NorsaVio.UI.Battle
         /// Runs at injection, so every listener is added once for the panel's lifetime.
         /// </summary>
         [Inject]
-        void Construct(BattleController battleController, MagicPanel magicPanel)
+        void Construct(BattleController battleController, MagicPanel magicPanel, AbilsPanel abilsPanel)
         {
             _battleController = battleController;
             AcceptTurnButton.onClick.AddListener(AcceptTurn);
@@ -115,9 +115,10 @@ namespace NorsaVio.UI.Battle
 
 
             magicPanel.SelectTactic += MagicPanelOnSelectTactic;
+            abilsPanel.SelectTactic += MagicPanelOnSelectTactic;
             
 
-            // The tactic numbers 0 to 3 go to the callback last handed over by the magic panel;
+            // The tactic numbers 0 to 3 go to the callback last handed over by the magic or abilities panel;
             // closing the panel leaves that callback stored.
             TacticStandardButton.onClick.AddListener( () => { _selectTactic?.Invoke(0); TacticSelectorPanel.gameObject.SetActive(false); });
             TacticDefenceButton.onClick.AddListener( () => { _selectTactic?.Invoke(1); TacticSelectorPanel.gameObject.SetActive(false); });
@@ -129,6 +130,7 @@ namespace NorsaVio.UI.Battle
             PlayerInfoButton[1].onClick.AddListener(() => ShowPLayerInfo(1));
 
             magicPanel.TurnConfigCast += OnTurnConfigCast;
+            abilsPanel.TurnConfigCast += OnTurnConfigCast;
 
             // The opponent panel stays hidden until a player is selected or stats arrive for it.
             ShowPlayerStats(1, false);

@@ -21,7 +21,7 @@ namespace NorsaVio.UI.MessageDialog
             public string Label;
             public Action OnClick;
 
-            public MessageButtonConfig(string label, Action action)
+            public MessageButtonConfig(string label, Action action = null)
             {
                 Label = label;
                 OnClick = action;

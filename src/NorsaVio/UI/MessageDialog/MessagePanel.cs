@@ -14,6 +14,7 @@ namespace NorsaVio.UI.MessageDialog
     {
         public class Factory : Factory<string, MessageDialogButton.MessageButtonConfig[], MessagePanel>
         {
+            public new MessagePanel Create(string text, params MessageDialogButton.MessageButtonConfig[] buttons) => base.Create(text, buttons);
         }
 
         public TMP_Text Label;

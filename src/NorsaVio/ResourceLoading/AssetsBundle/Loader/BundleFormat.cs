@@ -9,8 +9,8 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
     [UsedImplicitly]
     public enum BundleFormat
     {
-        GameObject = 1,
-        Texture    = 2,
-        Text       = 3
+        prefab = 1,
+        png    = 2,
+        txt    = 3
     }
 }

@@ -119,7 +119,7 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
                 switch (_format)
                 {
                     case BundleFormat.prefab:
-                        var prefab = bundleIn.LoadAsset<GameObject>(_bundlesName[i]);
+                        var prefab = bundleIn.LoadAsset<UnityEngine.GameObject>(_bundlesName[i]);
                         yield return prefab;
                         _bundles[i] = prefab;
                         break;

@@ -1,0 +1,106 @@
+// Stand-in for the Unity player: loads scene 0, runs the frame loop at 30 frames a second, and is the
+// input device and the screen: commands on stdin act as a player would, visible text goes to stdout.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using NorsaVio.Launcher;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace NorsaVio.Host
+{
+    public static class Program
+    {
+        private const float FrameTime = 1f / 30;
+
+        public static void Main()
+        {
+            if (string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("NORSAVIO_WEB_BASE")))
+            {
+                // The web content comes from the same local server stand-in as the socket.
+                var host = new Uri(AppConfig.Config.Host);
+                System.Environment.SetEnvironmentVariable("NORSAVIO_WEB_BASE", $"http://{host.Host}:{host.Port}");
+            }
+            var commands = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    commands.Add(line);
+                }
+                commands.Add("quit");
+            }) { IsBackground = true }.Start();
+
+            Scenes.Install();
+            Scenes.Build(0);
+            var clock = Stopwatch.StartNew();
+            while (!Engine.QuitWasRequested)
+            {
+                while (commands.TryTake(out var command))
+                {
+                    Run(command);
+                }
+                Frame(clock);
+            }
+        }
+
+        private static void Frame(Stopwatch clock)
+        {
+            Engine.RunFrame(FrameTime);
+            var wait = (int)(FrameTime * 1000 - clock.ElapsedMilliseconds);
+            if (wait > 0)
+            {
+                Thread.Sleep(wait);
+            }
+            clock.Restart();
+        }
+
+        private static void Run(string command)
+        {
+            var words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return;
+            }
+            string Arg(int i) => words.Length > i ? words[i] : "";
+            float Number(int i) => float.Parse(Arg(i), CultureInfo.InvariantCulture);
+            bool done = true;
+            switch (words[0])
+            {
+                case "click": done = Engine.Click(Arg(1)); break;
+                case "press": done = Engine.PointerDown(Arg(1)); break;
+                case "type": done = Engine.Type(Arg(1), Arg(2)); break;
+                case "toggle": done = Engine.SetToggle(Arg(1), Arg(2) != "off"); break;
+                case "slider": done = Engine.SetSlider(Arg(1), Number(2)); break;
+                case "dropdown": done = Engine.SetDropdown(Arg(1), (int)Number(2)); break;
+                case "tap": Engine.Tap(new Vector2(Number(1), Number(2))); break;
+                case "tapworld":
+                    var camera = Camera.main;
+                    done = camera != null;
+                    if (done)
+                    {
+                        Engine.Tap(camera.WorldToScreenPoint(new Vector3(Number(1), 0, Number(2))));
+                    }
+                    break;
+                case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), Arg(1), true)); break;
+                case "wait":
+                    var clock = Stopwatch.StartNew();
+                    for (var frames = (int)(Number(1) / FrameTime); frames > 0 && !Engine.QuitWasRequested; frames--)
+                    {
+                        Frame(clock);
+                    }
+                    break;
+                case "screen": Console.WriteLine(Engine.DumpScreen()); break;
+                case "quit": Application.Quit(); break;
+                default: Console.WriteLine("commands: click|press|type|toggle|slider|dropdown NAME [VALUE], tap X Y, tapworld X Z, key NAME, wait SECONDS, screen, quit"); break;
+            }
+            if (!done)
+            {
+                Console.WriteLine($"not found: {command}");
+            }
+        }
+    }
+}

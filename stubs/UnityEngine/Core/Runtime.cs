@@ -1,0 +1,312 @@
+// Stand-in for Unity's runtime services: Time, Input, Screen, Application, Debug, SystemInfo, QualitySettings, RenderSettings (engine not available here).
+using System;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        internal static bool inFixed;
+        private static float _deltaTime;
+
+        public static float time { get; internal set; }
+        public static float deltaTime
+        {
+            get => inFixed ? fixedDeltaTime : _deltaTime;
+            internal set => _deltaTime = value;
+        }
+
+        public static float unscaledTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float fixedTime { get; internal set; }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; set; } = 1f;
+        public static float maximumDeltaTime { get; set; } = 1f / 3f;
+        public static int frameCount { get; internal set; }
+        public static float realtimeSinceStartup => unscaledTime;
+
+        internal static void Reset()
+        {
+            time = unscaledTime = fixedTime = 0f;
+            _deltaTime = unscaledDeltaTime = 0f;
+            frameCount = 0;
+            timeScale = 1f;
+            fixedDeltaTime = 0.02f;
+            maximumDeltaTime = 1f / 3f;
+            inFixed = false;
+        }
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        Alpha0 = 48,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
+        Alpha7 = 55,
+        Alpha8 = 56,
+        Alpha9 = 57,
+        A = 97,
+        B = 98,
+        C = 99,
+        D = 100,
+        E = 101,
+        F = 102,
+        G = 103,
+        H = 104,
+        I = 105,
+        J = 106,
+        K = 107,
+        L = 108,
+        M = 109,
+        N = 110,
+        O = 111,
+        P = 112,
+        Q = 113,
+        R = 114,
+        S = 115,
+        T = 116,
+        U = 117,
+        V = 118,
+        W = 119,
+        X = 120,
+        Y = 121,
+        Z = 122,
+        Delete = 127,
+        KeypadEnter = 271,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+        Insert = 277,
+        Home = 278,
+        End = 279,
+        PageUp = 280,
+        PageDown = 281,
+        F1 = 282,
+        F2 = 283,
+        F3 = 284,
+        F4 = 285,
+        F5 = 286,
+        F6 = 287,
+        F7 = 288,
+        F8 = 289,
+        F9 = 290,
+        F10 = 291,
+        F11 = 292,
+        F12 = 293,
+        RightShift = 303,
+        LeftShift = 304,
+        RightControl = 305,
+        LeftControl = 306,
+        RightAlt = 307,
+        LeftAlt = 308,
+        Mouse0 = 323,
+        Mouse1 = 324,
+        Mouse2 = 325,
+    }
+
+    public enum TouchPhase
+    {
+        Began,
+        Moved,
+        Stationary,
+        Ended,
+        Canceled,
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public static class Input
+    {
+        internal static readonly HashSet<KeyCode> queuedDown = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> releaseNext = new HashSet<KeyCode>();
+        internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        internal static Vector2 queuedScroll;
+
+        public static Vector3 mousePosition { get; internal set; }
+        public static Vector2 mouseScrollDelta { get; internal set; }
+        public static int touchCount => 0;
+        public static Touch[] touches => new Touch[0];
+
+        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKey(KeyCode key) => down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
+
+        internal static void BeginFrame()
+        {
+            up.Clear();
+            up.UnionWith(releaseNext);
+            releaseNext.Clear();
+            down.Clear();
+            down.UnionWith(queuedDown);
+            releaseNext.UnionWith(queuedDown);
+            queuedDown.Clear();
+            mouseScrollDelta = queuedScroll;
+            queuedScroll = Vector2.zero;
+        }
+
+        internal static void Reset()
+        {
+            queuedDown.Clear();
+            releaseNext.Clear();
+            down.Clear();
+            up.Clear();
+            axes.Clear();
+            queuedScroll = Vector2.zero;
+            mouseScrollDelta = Vector2.zero;
+            mousePosition = Vector3.zero;
+        }
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; internal set; } = 1920;
+        public static int height { get; internal set; } = 1080;
+        public static bool fullScreen { get; set; } = true;
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+
+        public static Resolution[] resolutions => new[]
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+        };
+
+        public static void SetResolution(int w, int h, bool full)
+        {
+            width = w;
+            height = h;
+            fullScreen = full;
+        }
+
+        internal static void Reset()
+        {
+            width = 1920;
+            height = 1080;
+            fullScreen = true;
+            sleepTimeout = SleepTimeout.SystemSetting;
+        }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        WebGLPlayer = 17,
+    }
+
+    public static class Application
+    {
+        public static string version => Environment.GetEnvironmentVariable("NORSAVIO_APP_VERSION") is { Length: > 0 } v ? v : "1.0.0";
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static bool isMobilePlatform => false;
+        public static bool isEditor => false;
+        public static int targetFrameRate { get; set; } = -1;
+        public static string persistentDataPath => Engine.DataDir;
+        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
+
+        public static void Quit() => Engine.RequestQuit();
+        public static void Quit(int exitCode) => Engine.RequestQuit();
+        public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
+    }
+
+    public static class SystemInfo
+    {
+        public static int systemMemorySize => 8192;
+        public static int processorFrequency => 2400;
+    }
+
+    public enum ShadowQuality
+    {
+        Disable,
+        HardOnly,
+        All,
+    }
+
+    public static class QualitySettings
+    {
+        public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
+        public static float lodBias { get; set; } = 1f;
+    }
+
+    public static class RenderSettings
+    {
+        public static Material skybox { get; set; }
+        public static Light sun { get; set; }
+        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+    }
+
+    public static class DynamicGI
+    {
+        public static void UpdateEnvironment()
+        {
+        }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException()
+        {
+        }
+
+        public UnityException(string message) : base(message)
+        {
+        }
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Engine.Write(0, message);
+        public static void Log(object message, Object context) => Engine.Write(0, message);
+        public static void LogWarning(object message) => Engine.Write(1, message);
+        public static void LogWarning(object message, Object context) => Engine.Write(1, message);
+        public static void LogError(object message) => Engine.Write(2, message);
+        public static void LogError(object message, Object context) => Engine.Write(2, message);
+        public static void LogException(Exception exception) => Engine.Write(3, exception);
+        public static void LogException(Exception exception, Object context) => Engine.Write(3, exception);
+    }
+}

@@ -1,0 +1,490 @@
+// Stand-in for Unity's UnityEngine.UI widgets (Graphic, Image, RawImage, Text, Selectable, Button,
+// Toggle, ToggleGroup, Slider, ScrollRect, InputField, layout components) and Canvas/CanvasGroup;
+// the engine is not available here. Widgets hold their state and fire their events; nothing is drawn.
+// Serialized state uses Unity's field names (m_IsOn, m_Value, ...) so prefab data can set it.
+// Events live in [NonSerialized] fields, so a clone gets its own listeners, as in Unity.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField] protected Color m_Color = Color.white;
+        [SerializeField] private bool m_RaycastTarget = true;
+
+        public virtual Color color
+        {
+            get => m_Color;
+            set => m_Color = value;
+        }
+
+        public virtual bool raycastTarget
+        {
+            get => m_RaycastTarget;
+            set => m_RaycastTarget = value;
+        }
+
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Image : MaskableGraphic
+    {
+        [SerializeField] private Sprite m_Sprite;
+        [SerializeField] private float m_FillAmount = 1f;
+
+        public Sprite sprite
+        {
+            get => m_Sprite;
+            set => m_Sprite = value;
+        }
+
+        public float fillAmount
+        {
+            get => m_FillAmount;
+            set => m_FillAmount = Mathf.Clamp01(value);
+        }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        [SerializeField] private Texture m_Texture;
+
+        public Texture texture
+        {
+            get => m_Texture;
+            set => m_Texture = value;
+        }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_Text = "";
+
+        public virtual string text
+        {
+            get => m_Text;
+            set => m_Text = value ?? "";
+        }
+    }
+
+    public class Selectable : UIBehaviour, IPointerDownHandler
+    {
+        [SerializeField] private bool m_Interactable = true;
+
+        public bool interactable
+        {
+            get => m_Interactable;
+            set => m_Interactable = value;
+        }
+
+        public virtual bool IsInteractable() => m_Interactable;
+
+        public virtual void Select()
+        {
+            var es = EventSystem.current;
+            if (es != null && !es.alreadySelecting)
+            {
+                es.SetSelectedGameObject(gameObject);
+            }
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (IsInteractable() && EventSystem.current != null)
+            {
+                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+            }
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [NonSerialized] private ButtonClickedEvent _onClick;
+
+        public ButtonClickedEvent onClick
+        {
+            get => _onClick ??= new ButtonClickedEvent();
+            set => _onClick = value;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable())
+            {
+                onClick.Invoke();
+            }
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        [SerializeField] private bool m_IsOn;
+        [NonSerialized] private ToggleGroup _group;
+        [NonSerialized] private ToggleEvent _onValueChanged;
+
+        public ToggleEvent onValueChanged
+        {
+            get => _onValueChanged ??= new ToggleEvent();
+            set => _onValueChanged = value;
+        }
+
+        public bool isOn
+        {
+            get => m_IsOn;
+            set => Set(value, true);
+        }
+
+        public ToggleGroup group
+        {
+            get => _group;
+            set
+            {
+                _group?.toggles.Remove(this);
+                _group = value;
+                if (_group != null)
+                {
+                    _group.toggles.Add(this);
+                    if (m_IsOn)
+                    {
+                        _group.NotifyToggleOn(this);
+                    }
+                }
+            }
+        }
+
+        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        private void Set(bool value, bool sendCallback)
+        {
+            if (m_IsOn == value)
+            {
+                return;
+            }
+            m_IsOn = value;
+            if (_group != null && _group.isActiveAndEnabled && IsActive())
+            {
+                if (m_IsOn || (!_group.AnyTogglesOn() && !_group.allowSwitchOff))
+                {
+                    m_IsOn = true;
+                    _group.NotifyToggleOn(this, sendCallback);
+                }
+            }
+            if (m_IsOn == value && sendCallback)
+            {
+                onValueChanged.Invoke(m_IsOn);
+            }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable())
+            {
+                isOn = !isOn;
+            }
+        }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [SerializeField] private bool m_AllowSwitchOff;
+        internal readonly List<Toggle> toggles = new List<Toggle>();
+
+        public bool allowSwitchOff
+        {
+            get => m_AllowSwitchOff;
+            set => m_AllowSwitchOff = value;
+        }
+
+        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        {
+            foreach (var t in toggles.Where(t => t != toggle).ToArray())
+            {
+                if (sendCallback)
+                {
+                    t.isOn = false;
+                }
+                else
+                {
+                    t.SetIsOnWithoutNotify(false);
+                }
+            }
+        }
+
+        public bool AnyTogglesOn() => toggles.Any(t => t && t.isOn);
+        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t && t.isOn);
+
+        public void SetAllTogglesOff(bool sendCallback = true)
+        {
+            var old = m_AllowSwitchOff;
+            m_AllowSwitchOff = true;
+            NotifyToggleOn(null, sendCallback);
+            m_AllowSwitchOff = old;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField] private float m_MinValue;
+        [SerializeField] private float m_MaxValue = 1f;
+        [SerializeField] private bool m_WholeNumbers;
+        [SerializeField] protected float m_Value;
+        [NonSerialized] private SliderEvent _onValueChanged;
+
+        public SliderEvent onValueChanged
+        {
+            get => _onValueChanged ??= new SliderEvent();
+            set => _onValueChanged = value;
+        }
+
+        public float minValue
+        {
+            get => m_MinValue;
+            set
+            {
+                m_MinValue = value;
+                Set(m_Value, true);
+            }
+        }
+
+        public float maxValue
+        {
+            get => m_MaxValue;
+            set
+            {
+                m_MaxValue = value;
+                Set(m_Value, true);
+            }
+        }
+
+        public bool wholeNumbers
+        {
+            get => m_WholeNumbers;
+            set
+            {
+                m_WholeNumbers = value;
+                Set(m_Value, true);
+            }
+        }
+
+        public virtual float value
+        {
+            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            set => Set(value, true);
+        }
+
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        protected virtual void Set(float input, bool sendCallback)
+        {
+            var v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_WholeNumbers)
+            {
+                v = Mathf.Round(v);
+            }
+            if (m_Value == v)
+            {
+                return;
+            }
+            m_Value = v;
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(v);
+            }
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        [SerializeField] private RectTransform m_Content;
+
+        public RectTransform content
+        {
+            get => m_Content;
+            set => m_Content = value;
+        }
+
+        public Vector2 normalizedPosition { get; set; } = new Vector2(0f, 1f);
+
+        public float horizontalNormalizedPosition
+        {
+            get => normalizedPosition.x;
+            set => normalizedPosition = new Vector2(value, normalizedPosition.y);
+        }
+
+        public float verticalNormalizedPosition
+        {
+            get => normalizedPosition.y;
+            set => normalizedPosition = new Vector2(normalizedPosition.x, value);
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        public enum ContentType
+        {
+            Standard,
+            Autocorrected,
+            IntegerNumber,
+            DecimalNumber,
+            Alphanumeric,
+            Name,
+            EmailAddress,
+            Password,
+            Pin,
+            Custom
+        }
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        [SerializeField] protected string m_Text = "";
+        [SerializeField] private ContentType m_ContentType;
+        [NonSerialized] private OnChangeEvent _onValueChanged;
+        [NonSerialized] private SubmitEvent _onEndEdit;
+
+        public OnChangeEvent onValueChanged
+        {
+            get => _onValueChanged ??= new OnChangeEvent();
+            set => _onValueChanged = value;
+        }
+
+        public SubmitEvent onEndEdit
+        {
+            get => _onEndEdit ??= new SubmitEvent();
+            set => _onEndEdit = value;
+        }
+
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                value ??= "";
+                if (m_Text == value)
+                {
+                    return;
+                }
+                m_Text = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public ContentType contentType
+        {
+            get => m_ContentType;
+            set => m_ContentType = value;
+        }
+
+        public void SetTextWithoutNotify(string value) => m_Text = value ?? "";
+
+        public void ForceLabelUpdate()
+        {
+        }
+    }
+
+    public abstract class LayoutGroup : UIBehaviour
+    {
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+    }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+    }
+
+    public class ContentSizeFitter : UIBehaviour
+    {
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+    }
+
+    public class Shadow : UIBehaviour
+    {
+    }
+
+    public class Outline : Shadow
+    {
+    }
+
+    public class Mask : UIBehaviour
+    {
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public int sortingOrder { get; set; }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}

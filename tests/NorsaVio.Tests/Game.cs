@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using GameServer;
+using NorsaVio.Host;
+using NorsaVio.Launcher;
+using NorsaVio.ResourceLoading.AssetsBundle;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NorsaVio.Tests
+{
+    /// <summary>
+    /// One run of the program as the host builds it, against the server stand-in with the test's scenario.
+    /// </summary>
+    public sealed class Game : IAsyncDisposable
+    {
+        private static readonly string Repo = FindRepo();
+
+        public StubServer Server { get; private set; }
+
+        public static string SampleScenario => File.ReadAllText(Path.Combine(Repo, "stubs/GameServer/scenario.json"));
+
+        public static async Task<Game> StartAsync(string scenario = null, int scene = 1, string dataDir = null)
+        {
+            System.Environment.SetEnvironmentVariable("NORSAVIO_DATA_DIR", dataDir ?? Directory.CreateTempSubdirectory("norsavio-test").FullName);
+            Engine.ResetForTests();
+            // A new process starts with no listeners on the loader's static events and the launcher choice read anew.
+            foreach (var field in typeof(ProgressLoadingAssets).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                field.SetValue(null, null);
+            }
+            LauncherSettings.Settings.BattleType = 0;
+            Engine.EchoLog = System.Environment.GetEnvironmentVariable("NORSAVIO_TEST_LOG") == "1";
+            var game = new Game
+            {
+                Server = await StubServer.StartAsync(0, scenario ?? SampleScenario, Path.Combine(Repo, "src/AssetBundles"), Path.Combine(Repo, "stubs/GameServer/www"))
+            };
+            AppConfig.Config.Host = $"ws://127.0.0.1:{game.Server.Port}/";
+            System.Environment.SetEnvironmentVariable("NORSAVIO_WEB_BASE", game.Server.BaseUrl);
+            Scenes.Install();
+            Scenes.Build(scene);
+            return game;
+        }
+
+        /// <summary>
+        /// Runs frames of a thirtieth of a second until the condition holds; fails after the given seconds of real time.
+        /// </summary>
+        public void Until(Func<bool> condition, string what, float seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < end, $"timed out waiting for {what}\n{Engine.DumpScreen()}\n{string.Join("\n", Server.Requests)}");
+                Engine.RunFrame();
+                Thread.Sleep(2);
+            }
+        }
+
+        /// <summary>
+        /// Game time passes without waiting for anything.
+        /// </summary>
+        public void Wait(float seconds)
+        {
+            for (var t = 0f; t < seconds; t += 1f / 30)
+            {
+                Engine.RunFrame();
+            }
+        }
+
+        public bool Shows(string text) => Engine.DumpScreen().Contains(text);
+
+        public bool Sent(string fragment) => Server.Requests.Any(r => r.Contains(fragment));
+
+        /// <summary>
+        /// From the game scene's start: content download confirmed, login as the sample user, world entered.
+        /// </summary>
+        public void LogIn(string login = "hero", string password = "secret")
+        {
+            Until(() => Engine.Click("Продолжить") || Shows("[LoginButton]"), "the download dialog or the login panel");
+            Until(() => Shows("[LoginButton]") && Server.ClientCount > 0, "the login panel and the connection");
+            Wait(0.2f);
+            Assert.True(Engine.Type("LoginInput", login));
+            Assert.True(Engine.Type("PasswordInput", password));
+            Assert.True(Engine.Click("Keys1"));
+            Assert.True(Engine.Click("LoginButton"));
+        }
+
+        public void EnterWorld()
+        {
+            LogIn();
+            Until(() => Shows("[ScanButton]") && Sent("\"a\":\"list\""), "the world");
+        }
+
+        /// <summary>
+        /// A tap on the ground at a world point, through the main camera as the player sees it.
+        /// </summary>
+        public void TapWorld(float x, float z) => Engine.Tap(UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(x, 0, z)));
+
+        public async ValueTask DisposeAsync()
+        {
+            Engine.ResetForTests();
+            await Server.StopAsync();
+        }
+
+        private static string FindRepo()
+        {
+            var dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "NorsaVio.sln")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            return dir;
+        }
+    }
+}

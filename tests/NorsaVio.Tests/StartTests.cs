@@ -1,0 +1,44 @@
+using System.Linq;
+using System.Threading.Tasks;
+using NorsaVio.Launcher;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace NorsaVio.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public async Task Launcher_SavesTheBattleView_PlayLoadsTheGame_QuitEnds()
+        {
+            await using var game = await Game.StartAsync(scene: 0);
+            Assert.True(Engine.SetToggle("Toggle3DMode", true));
+            Assert.Contains("\"BattleType\":1", PlayerPrefs.GetString("app_settings"));
+            Assert.True(game.Shows("[ ] Toggle2DMode"));
+
+            Assert.True(Engine.Click("PlayButton"));
+            game.Until(() => Engine.ActiveSceneIndex == 1 && game.Shows("Требуется скачать"), "the game scene and its download dialog");
+
+            Engine.ResetForTests();
+            Scenes_BuildLauncher();
+            Assert.True(Engine.Click("QuitButton"));
+            Assert.True(Engine.QuitWasRequested);
+        }
+
+        private static void Scenes_BuildLauncher() => NorsaVio.Host.Scenes.Build(0);
+
+        [Fact]
+        public async Task Login_EntersTheWorld_AndATapWalksThePlayerThere()
+        {
+            await using var game = await Game.StartAsync();
+            game.EnterWorld();
+            Assert.True(game.Sent("\"login\":\"hero\",\"pwd\":\"secret\",\"digpwd\":\"1\""));
+            game.Until(() => Engine.SceneRoots().Sum(r => r.GetComponentsInChildren<NorsaVio.Environment.Map.Tile>().Length) > 100, "tiles round the player");
+
+            game.Wait(1.5f);
+            game.TapWorld(50, 40);
+            game.Until(() => game.Sent("\"type\":\"upd\""), "the walk sent to the server");
+        }
+    }
+}
