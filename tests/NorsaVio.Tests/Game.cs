@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
+using Newtonsoft.Json.Linq;
 using NorsaVio.Host;
 using NorsaVio.Launcher;
 using NorsaVio.ResourceLoading.AssetsBundle;
@@ -25,6 +26,16 @@ namespace NorsaVio.Tests
         public StubServer Server { get; private set; }
 
         public static string SampleScenario => File.ReadAllText(Path.Combine(Repo, "stubs/GameServer/scenario.json"));
+
+        /// <summary>
+        /// The sample scenario with the given rules in front of its own, so they match first.
+        /// </summary>
+        public static string With(params string[] rules)
+        {
+            var sample = JToken.Parse(SampleScenario);
+            var list = sample is JArray array ? array : (JArray)sample["rules"];
+            return new JArray(rules.Select(JToken.Parse).Concat(list)).ToString();
+        }
 
         public static async Task<Game> StartAsync(string scenario = null, int scene = 1, string dataDir = null)
         {
@@ -101,6 +112,16 @@ namespace NorsaVio.Tests
         /// A tap on the ground at a world point, through the main camera as the player sees it.
         /// </summary>
         public void TapWorld(float x, float z) => Engine.Tap(UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(x, 0, z)));
+
+        /// <summary>
+        /// A message that the server pushes to every connected client.
+        /// </summary>
+        public void Push(string json) => Server.PushAsync(json).GetAwaiter().GetResult();
+
+        /// <summary>
+        /// An object of the running game scene, as the scene context holds it.
+        /// </summary>
+        public T Resolve<T>() => Scenes.Context.Container.Resolve<T>();
 
         public async ValueTask DisposeAsync()
         {
