@@ -1,7 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using NorsaVio.Launcher;
-using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -10,23 +8,26 @@ namespace NorsaVio.Tests
     public class StartTests
     {
         [Fact]
-        public async Task Launcher_SavesTheBattleView_PlayLoadsTheGame_QuitEnds()
+        public async Task Launcher_SavesTheBattleView_ANewStartShowsIt_PlayLoadsTheGame_QuitEnds()
         {
-            await using var game = await Game.StartAsync(scene: 0);
-            Assert.True(Engine.SetToggle("Toggle3DMode", true));
-            Assert.Contains("\"BattleType\":1", PlayerPrefs.GetString("app_settings"));
-            Assert.True(game.Shows("[ ] Toggle2DMode"));
+            var dataDir = System.IO.Directory.CreateTempSubdirectory("norsavio-test").FullName;
+            await using (var game = await Game.StartAsync(scene: 0, dataDir: dataDir))
+            {
+                Assert.True(game.Shows("[x] Toggle2DMode"));
+                Assert.True(Engine.SetToggle("Toggle3DMode", true));
+                Assert.True(game.Shows("[ ] Toggle2DMode"));
 
-            Assert.True(Engine.Click("PlayButton"));
-            game.Until(() => Engine.ActiveSceneIndex == 1 && game.Shows("Требуется скачать"), "the game scene and its download dialog");
+                Assert.True(Engine.Click("PlayButton"));
+                game.Until(() => Engine.ActiveSceneIndex == 1 && game.Shows("Требуется скачать"), "the game scene and its download dialog");
+            }
 
-            Engine.ResetForTests();
-            Scenes_BuildLauncher();
-            Assert.True(Engine.Click("QuitButton"));
-            Assert.True(Engine.QuitWasRequested);
+            await using (var game = await Game.StartAsync(scene: 0, dataDir: dataDir))
+            {
+                Assert.True(game.Shows("[x] Toggle3DMode") && game.Shows("[ ] Toggle2DMode"));
+                Assert.True(Engine.Click("QuitButton"));
+                Assert.True(Engine.QuitWasRequested);
+            }
         }
-
-        private static void Scenes_BuildLauncher() => NorsaVio.Host.Scenes.Build(0);
 
         [Fact]
         public async Task Login_EntersTheWorld_AndATapWalksThePlayerThere()
