@@ -55,6 +55,7 @@ namespace NorsaVio.Tests
             AppConfig.Config.Host = $"ws://127.0.0.1:{game.Server.Port}/";
             System.Environment.SetEnvironmentVariable("NORSAVIO_WEB_BASE", game.Server.BaseUrl);
             Scenes.Install();
+            Engine.ActiveSceneIndex = scene;
             Scenes.Build(scene);
             return game;
         }

@@ -239,6 +239,7 @@ namespace NorsaVio.UI
                     "Отмена",
                     () =>
                     {
+                        _lastPid = null;
                         message.Close();
                     })
             });

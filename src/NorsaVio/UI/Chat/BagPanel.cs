@@ -343,11 +343,7 @@ namespace NorsaVio.UI.Chat
             // Types 7 and 17 can go in the left hand unless two-handed.
             WearLeftHandButton.gameObject.SetActive((bagItem.Type == 7 || bagItem.Type == 17) && !bagItem.DoubleHanded);
 
-            // Wear is never hidden here, so it stays as set by ClearItemInfo or an earlier click.
-            if (_wearableTypes.Contains(bagItem.Type))
-            {
-                WearButton.gameObject.SetActive(true);
-            }
+            WearButton.gameObject.SetActive(_wearableTypes.Contains(bagItem.Type));
 
             TakeOffButton.gameObject.SetActive(false);
         }
