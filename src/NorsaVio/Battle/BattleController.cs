@@ -154,9 +154,9 @@ namespace NorsaVio.Battle
                 // The target pick and pending spell callbacks are cleared on every battle update,
                 // so a selection never carries into the next state.
                 _selectedPlayerId = null;
-                UpdateState?.Invoke(battle);
                 _castToCell = null;
                 _castToEnemy = null;
+                UpdateState?.Invoke(battle);
             }
 
             // Handlers learn whether the server accepted the move or turn.
