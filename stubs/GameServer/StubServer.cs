@@ -100,6 +100,11 @@ public sealed class StubServer
 
     public async Task StopAsync()
     {
+        if (_stopping.IsCancellationRequested)
+        {
+            return;
+        }
+
         foreach (Client client in _clients.Keys)
         {
             await client.CloseAsync();
@@ -321,7 +326,8 @@ public sealed class StubServer
                 if (_socket.State == WebSocketState.Open)
                 {
                     using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(1));
-                    await _socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "server stopping", timeout.Token);
+                    // 1001, going away: what a server that goes down tells its clients.
+                    await _socket.CloseOutputAsync(WebSocketCloseStatus.EndpointUnavailable, "server stopping", timeout.Token);
                 }
             }
             catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)

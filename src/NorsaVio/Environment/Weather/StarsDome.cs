@@ -43,7 +43,7 @@ namespace NorsaVio.Environment.Weather
                     0,
                     0,
                     Mathf.Sin(rotationSpeed / 2* Time.fixedDeltaTime),
-                    Mathf.Cos(rotationSpeed / 2) * Time.fixedDeltaTime
+                    Mathf.Cos(rotationSpeed / 2 * Time.fixedDeltaTime)
                 );
             }
 

@@ -36,6 +36,9 @@ namespace NorsaVio.Environment.Weather
         
         private bool isDayWeatherSet;
         private bool isRainStarted;
+        private float start;
+        private float end;
+        private DateTime wheatherDate = new DateTime(2000, 1, 1);
 
         private float change;
         #endregion
@@ -160,10 +163,6 @@ namespace NorsaVio.Environment.Weather
         /// </summary>
         private void TimeChange(float dayProgress, DateTime date)
         {
-            float start = 0f;
-            float end = 0f;
-            var wheatherDate = new DateTime(2000, 1, 1);
-
             if (!isDayWeatherSet)
             {
                 isDayWeatherSet = true;
@@ -173,6 +172,7 @@ namespace NorsaVio.Environment.Weather
 
                 if (date.Day != wheatherDate.Day || wheatherDate.Year != date.Year)
                 {
+                    wheatherDate = date;
                     PlayerPrefs.SetString("wheatherDate", wheatherDate.ToString());
                     
                     // Random.Range with ints excludes 100, so this rolls 1 to 99.
@@ -210,6 +210,7 @@ namespace NorsaVio.Environment.Weather
 
             if (date.Day != wheatherDate.Day || wheatherDate.Year != date.Year)
             {
+                wheatherDate = date;
                 PlayerPrefs.SetString("wheatherDate", wheatherDate.ToString());
                 isRainStarted = false;
 
