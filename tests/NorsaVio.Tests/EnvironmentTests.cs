@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using NorsaVio.Environment.Map;
+using NorsaVio.Environment.Weather;
+using NorsaVio.MapUpdateGenerator;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace NorsaVio.Tests
+{
+    public class EnvironmentTests
+    {
+        [Fact]
+        public async Task ConnectionLost_PingAfter20Seconds_ServerStopShowsTheDialog_QuitEnds()
+        {
+            await using var game = await Game.StartAsync();
+            game.Until(() => game.Server.ClientCount > 0, "the connection");
+            game.Wait(19.9f - Time.time);
+            Assert.False(game.Sent("\"a\":\"ping\""));
+            game.Wait(0.2f);
+            game.Until(() => game.Sent("\"a\":\"ping\""), "the ping");
+            game.EnterWorld();
+
+            await game.Server.StopAsync();
+            game.Until(() => game.Shows("Connection lost."), "the lost connection dialog");
+            Assert.False(game.Shows("[ScanButton]"));
+            Assert.True(Engine.Click("Quit"));
+            Assert.True(Engine.QuitWasRequested);
+        }
+
+        private static GameObject Place(Game game, string json) => game.Resolve<Zenject.DiContainer>().InstantiatePrefab(Engine.PrefabFromJson(json));
+
+        [Fact]
+        public async Task WorldClock_StartsAtTheServersTime_AndTurnsTheSunMoonLampsAndClouds()
+        {
+            await using var game = await Game.StartAsync();
+            var lamp = Place(game, "{'name':'Lamp','components':[{'type':'NorsaVio.Environment.Weather.LampLight','fields':{'light':{'ref':'Bulb'},'dayLightIntensity':[[0,1],[0.3,0],[0.7,0],[1,1]]}}],'children':[{'name':'Bulb','components':[{'type':'UnityEngine.Light','fields':{'intensity':2}}]}]}").GetComponentInChildren<Light>();
+            Light sun = null;
+            game.Until(() => (sun = Engine.Find("sunLight")?.GetComponent<Light>()) && sun.transform.rotation != Quaternion.identity, "the clock");
+            var moon = Engine.Find("moonLight").GetComponent<Light>();
+            var now = (float)DateTime.Now.TimeOfDay.TotalDays;
+            Assert.True(Quaternion.Angle(Quaternion.Euler(now * 360 - 90, 0, 0), sun.transform.rotation) < 1);
+            Assert.Equal(180, Quaternion.Angle(sun.transform.rotation, moon.transform.rotation), 1);
+            Assert.Equal(now > 0.2f && now < 0.8f ? sun : moon, RenderSettings.sun);
+            Assert.Equal(now < 0.3f ? 2 - now / 0.15f : now > 0.7f ? (now - 0.7f) / 0.15f : 0, lamp.intensity, 2);
+
+            game.EnterWorld();
+            var clouds = Engine.Find("Clouds").transform;
+            var turned = clouds.rotation;
+            game.Wait(1);
+            Assert.Equal(0.05f * Mathf.Rad2Deg, Quaternion.Angle(turned, clouds.rotation), 1);
+
+            Assert.True(Engine.Click("SettingsButton"));
+            Assert.True(Engine.Type("TimeInput", "2024-06-21 12:00"));
+            game.Wait(0.1f);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), sun.transform.rotation) < 0.1f);
+            Assert.Equal((sun, 0f), (RenderSettings.sun, lamp.intensity));
+            Assert.True(Engine.Type("TimeInput", "2024-06-21 00:00"));
+            game.Wait(0.1f);
+            Assert.Equal(moon, RenderSettings.sun);
+            Assert.Equal(2, lamp.intensity, 2);
+        }
+
+        [Fact]
+        public async Task Weather_KeepsTodaysRainWindow_RainsInIt_AndRollsOneWindowOnANewDay()
+        {
+            await using var game = await Game.StartAsync();
+            PlayerPrefs.SetString("wheatherDate", DateTime.Now.ToString());
+            PlayerPrefs.SetFloat("rainStartTime", 0);
+            PlayerPrefs.SetFloat("rainEndTime", 1);
+            var rain = game.Resolve<WeatherManager>().transform.Find("rainEffect").GetComponent<ParticleSystem>();
+            game.Wait(0.1f);
+            game.Until(() => rain.emission.rateOverTimeMultiplier > 0, "the rain");
+            game.Wait(1);
+            Assert.True(rain.emission.rateOverTimeMultiplier > 600, "rain falls " + rain.emission.rateOverTimeMultiplier);
+            Assert.Equal((0f, 1f), (PlayerPrefs.GetFloat("rainStartTime"), PlayerPrefs.GetFloat("rainEndTime")));
+
+            game.EnterWorld();
+            Assert.True(Engine.Click("SettingsButton"));
+            var tomorrow = DateTime.Today.AddDays(1);
+            Assert.True(Engine.Type("TimeInput", tomorrow.ToString("yyyy-MM-dd") + " 10:00"));
+            game.Wait(0.1f);
+            var window = (PlayerPrefs.GetFloat("rainStartTime"), PlayerPrefs.GetFloat("rainEndTime"));
+            Assert.Equal(tomorrow, DateTime.Parse(PlayerPrefs.GetString("wheatherDate")).Date);
+            Assert.True(window.Item2 == 0 || Math.Abs(window.Item2 - window.Item1 - 0.125f) < 1e-4, window.ToString());
+            game.Wait(1);
+            Assert.Equal(window, (PlayerPrefs.GetFloat("rainStartTime"), PlayerPrefs.GetFloat("rainEndTime")));
+        }
+
+        [Fact]
+        public async Task SceneDecorations_PlateNotice_OnePlotHouse_RandomSpawns_AndHiddenDetailing()
+        {
+            await using var game = await Game.StartAsync();
+            var bush = new GameObject("Bush", typeof(DetailingObject));
+            var houses = string.Join(",", Enumerable.Range(0, 9).Select(n => $"{{'name':'House{n}','active':false,'components':[{{'type':'PrivateHouse','fields':{{'_fence':{{'ref':'House{n}/Fence'}}}}}}],'children':[{{'name':'Fence','active':false}}]}}"));
+            var plot = Place(game, $"{{'name':'Plot','components':[{{'type':'Plot','fields':{{'_houses':[{string.Join(",", Enumerable.Range(0, 9).Select(n => $"{{'ref':'House{n}'}}"))}]}}}}],'children':[{houses}]}}");
+            var spawn = "{'name':'Spawn','position':[100,0,100],'components':[{'type':'NorsaVio.Environment.Map.Object.Decoration.Spawn','fields':{'_offsetPosition':3,'_probabilityPercentage':";
+            var kept = Place(game, spawn + "1}}]}").transform;
+            var dropped = Place(game, spawn + "0}}]}");
+            Place(game, "{'name':'Plate','position':[40,0,40],'components':[{'type':'Plate','fields':{'_title':'Village of Oaks'}},{'type':'UnityEngine.BoxCollider','fields':{'isTrigger':true,'size':[2,2,2]}}]}");
+            game.EnterWorld();
+
+            Assert.False(bush.activeSelf);
+            var shown = plot.GetComponentsInChildren<PrivateHouse>(true).Where(h => h.gameObject.activeSelf).ToArray();
+            Assert.Single(shown);
+            Assert.True(shown[0].transform.Find("Fence").gameObject.activeSelf);
+            Assert.False(dropped);
+            Assert.True(new Vector2(kept.position.x, kept.position.z).magnitude <= 3);
+            game.Until(() => game.Shows("Village of Oaks"), "the plate's notice");
+            game.Wait(1.5f);
+            game.TapWorld(60, 40);
+            game.Until(() => !game.Shows("Village of Oaks"), "the notice hidden after walking away");
+        }
+
+        [Fact]
+        public async Task SceneMotion_TextureScrolls_ObjectTurns_TextFollowsTheAxes()
+        {
+            await using var game = await Game.StartAsync();
+            var water = Place(game, "{'name':'Water','components':[{'type':'MaterialDisplacement'}]}").GetComponent<MeshRenderer>();
+            var mill = Place(game, "{'name':'Mill','components':[{'type':'RotationConstant','fields':{'_axis':[0,1,0],'_inversion':true}}]}").transform;
+            var caption = Place(game, "{'name':'Caption','components':[{'type':'TextMover'}]}").transform;
+            Engine.SetAxis("Horizontal", 1);
+            Engine.SetAxis("Vertical", -0.5f);
+            game.Wait(0.1f);
+            var yaw = mill.eulerAngles.y;
+            var clock = Stopwatch.StartNew();
+            game.Until(() => clock.Elapsed.TotalSeconds > 1, "a second of real time");
+            // The texture and the text go by game time, the turn by real time (MyTime).
+            var turn = 10 * clock.Elapsed.TotalSeconds;
+            Assert.InRange((yaw - mill.eulerAngles.y + 360) % 360, turn - 1, turn + 1);
+            Assert.Equal(2 * Time.time % 10, water.material.mainTextureOffset.y, 2);
+            Assert.True(Vector3.Distance(new Vector3(30, -15, 0) * Time.time, caption.position) < 0.01f);
+        }
+
+        [Fact]
+        public async Task Lightning_StrikesAheadOfThePlayer_FiveTimesASecond_AndFades()
+        {
+            await using var game = await Game.StartAsync();
+            game.EnterWorld();
+            var zone = Place(game, "{'name':'LightningZone','scale':[20,1,40],'components':[{'type':'NorsaVio.Environment.Weather.Lightning.OrbitLightningZone'},{'type':'NorsaVio.Environment.Weather.Lightning.SpawnerLightning'}]}").transform;
+            var strikes = new HashSet<GameObject>();
+            for (var frame = 0; frame < 60; frame++)
+            {
+                game.Wait(0.03f);
+                strikes.UnionWith(Engine.SceneRoots().Where(g => g.name == "Lightning(Clone)"));
+            }
+            var player = game.Resolve<NorsaVio.Gameplay.LocalPlayerController>().Position;
+            var ahead = Quaternion.Euler(0, Camera.main.transform.eulerAngles.y, 0) * Vector3.forward * 50;
+            Assert.True(Vector3.Distance(new Vector3(player.x + ahead.x, 40, player.z + ahead.z), zone.position) < 0.01f);
+            Assert.InRange(strikes.Count, 9, 10);
+            // Each strike lies in the zone's footprint, at its height, and is gone after its half-second life.
+            Assert.All(strikes.Select(s => zone.InverseTransformPoint(s.transform.position)), p => Assert.True(Mathf.Abs(p.x) <= 0.5f && Mathf.Abs(p.z) <= 0.5f && Mathf.Abs(p.y) < 0.01f));
+            Assert.False(strikes.First());
+        }
+
+        [Fact]
+        public async Task DevTools_WriteTheMountainsFile_AndPruneItemsUnderADeletedTile()
+        {
+            // The map update of map 0 deletes the tile at world (-10, 80): cell [99][103] of the item data.
+            var dir = Directory.CreateDirectory(Path.Combine(Application.dataPath, "Content/MapData")).FullName;
+            string Cell(params string[][] entries)
+            {
+                var cells = new string[100][][][];
+                cells[99] = new string[104][][];
+                cells[99][103] = entries;
+                return JsonConvert.SerializeObject(cells);
+            }
+            File.WriteAllText(Path.Combine(dir, "items_0.json"), Cell(new[] { "-10", "80", "w1" }, new[] { "-12.5", "82.5", "k1" }, new[] { "-8", "83", "m1" }, new[] { "-13", "80", "s1" }));
+            File.WriteAllText(Path.Combine(dir, "mushrooms.json"), Cell(new[] { "-9.5", "79" }));
+            await using var game = await Game.StartAsync();
+            var tools = new GameObject("DevTools", typeof(MountainsGenerator), typeof(UpdateMapObjects));
+            game.EnterWorld();
+            game.Until(() => Engine.SceneRoots().Sum(r => r.GetComponentsInChildren<NorsaVio.Environment.Map.Tile>().Length) > 100, "tiles round the player");
+            UnityEngine.Object.Destroy(tools);
+            game.Wait(0.1f);
+
+            var items = JsonConvert.DeserializeObject<string[][][][]>(File.ReadAllText(Path.Combine(dir, "items_0.json")))[99][103];
+            Assert.Equal(new[] { null, null, "m1", "s1" }, items.Select(e => e?[2]));
+            Assert.Null(JsonConvert.DeserializeObject<string[][][][]>(File.ReadAllText(Path.Combine(dir, "mushrooms.json")))[99][103][0]);
+            var mountains = File.ReadAllText(Path.Combine(Application.dataPath, "mountains.txt")).TrimEnd('\n').Split('\n').Select(l => l.Split(' ').Select(int.Parse).ToArray()).ToArray();
+            Assert.All(mountains, m => Assert.True(m[0] == 0 && m[1] >= 0 && m[1] < 14 && m[2] >= -2400 && m[2] < 2400 && m[3] >= -2400 && m[3] < 2400));
+            var rows = mountains.GroupBy(m => m[3]).ToArray();
+            Assert.All(rows.Zip(rows.Skip(1)), r => Assert.InRange(r.Second.Key - r.First.Key, 45, 59));
+            Assert.All(rows.SelectMany(r => r.Zip(r.Skip(1))), m => Assert.InRange(m.Second[2] - m.First[2], 40, 59));
+            Directory.Delete(Path.Combine(Application.dataPath, "Content"), true);
+            File.Delete(Path.Combine(Application.dataPath, "mountains.txt"));
+        }
+    }
+}
