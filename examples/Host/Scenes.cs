@@ -47,6 +47,8 @@ namespace NorsaVio.Host
             root.SetActive(false);
             new GameObject("EventSystem", typeof(EventSystem)).transform.SetParent(root.transform);
             var scene = SceneObjects.ToDictionary(t => t, t => (Component)Object.Instantiate(Prefab(t.Name, t), root.transform).GetComponent(t));
+            // The scene's graphics settings switch the sky's domes.
+            typeof(GraphicsQuality).GetField("skyboxDomes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scene[typeof(GraphicsQuality)], scene[typeof(SkyVisualizator)].GetComponentsInChildren<SkyDome>(true).ToList());
             var installers = new MonoInstaller[]
             {
                 Installer<AppInstaller>(root, scene), Installer<UIInstaller>(root, scene), Installer<EnvironmentInstaller>(root, scene),

@@ -41,11 +41,12 @@ namespace NorsaVio.Tests
         {
             System.Environment.SetEnvironmentVariable("NORSAVIO_DATA_DIR", dataDir ?? Directory.CreateTempSubdirectory("norsavio-test").FullName);
             Engine.ResetForTests();
-            // A new process starts with no listeners on the loader's static events and the launcher choice read anew.
+            // A new process starts with no listeners on the loader's static events, no logs and the launcher choice read anew.
             foreach (var field in typeof(ProgressLoadingAssets).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             {
                 field.SetValue(null, null);
             }
+            LoggingManager.ListLogs.Clear();
             LauncherSettings.Settings.BattleType = 0;
             Engine.EchoLog = System.Environment.GetEnvironmentVariable("NORSAVIO_TEST_LOG") == "1";
             var game = new Game

@@ -256,8 +256,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static int systemMemorySize => 8192;
-        public static int processorFrequency => 2400;
+        public static int systemMemorySize => Environment.GetEnvironmentVariable("NORSAVIO_MEMORY_MB") is { Length: > 0 } v ? int.Parse(v) : 8192;
+        public static int processorFrequency => Environment.GetEnvironmentVariable("NORSAVIO_CPU_MHZ") is { Length: > 0 } v ? int.Parse(v) : 2400;
     }
 
     public enum ShadowQuality
