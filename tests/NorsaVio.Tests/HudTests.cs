@@ -84,7 +84,7 @@ namespace NorsaVio.Tests
             Open("ChatButton", game);
             Assert.True(game.Shows("12:00 Bob: Hello"));
             Assert.True(Engine.PointerDown("12:00 Bob: Hello"));
-            Assert.True(game.Shows("_nickname: Bob"));
+            Assert.True(game.Shows("Nickname: Bob"));
             Assert.True(Engine.PointerDown("Пожаловаться"));
             game.Until(() => game.Sent("{\"a\":\"complaint\",\"id\":\"7\",\"fromnick\":\"Bob\"}"), "the complaint");
         }
