@@ -24,7 +24,6 @@ namespace NorsaVio.Tests
             var picture = game.Resolve<MapPanel>().Map.Image;
             var landmarks = new[] { game.Resolve<CastlePreparation>().Castle.gameObject, game.Resolve<PortObject>().gameObject, game.Resolve<AcademyObject>().gameObject };
             Assert.True(game.Shows("CompassLabel: Center"));
-            CompleteCastle(game);
 
             TeleportTo(game, 40, -2485);
             Assert.True(game.Shows("CompassLabel: South"));
@@ -246,7 +245,6 @@ namespace NorsaVio.Tests
             Assert.False(game.Shows("Exit?"));
             Assert.True(game.Shows("[LogsButton]"));
 
-            CompleteCastle(game);
             TeleportTo(game, -40, -2);
             game.Wait(1);
             game.TapWorld(-40, -8);
@@ -281,12 +279,6 @@ namespace NorsaVio.Tests
         /// What the castle prefab must hold and the bundle's Castle does not yet: a gate that a tap hits, and a
         /// terrain under the castle ground (tiles x -50..-30, z -30..-10) that the castle map is laid on.
         /// </summary>
-        private static void CompleteCastle(Game game)
-        {
-            var parts = Engine.PrefabFromJson("{\"name\":\"Parts\",\"children\":[{\"name\":\"Gate\",\"position\":[-40,0,-8],\"components\":[{\"type\":\"NorsaVio.Environment.Map.Object.Decoration.Castle.CastleGate\"},{\"type\":\"UnityEngine.BoxCollider\",\"fields\":{\"center\":[0,1.5,0],\"size\":[6,3,1]}}]},{\"name\":\"Terrain\",\"position\":[-52.5,0,-32.5],\"components\":[{\"type\":\"UnityEngine.Terrain\",\"fields\":{\"terrainData\":{\"fields\":{\"size\":[25,10,25]}}}},{\"type\":\"UnityEngine.BoxCollider\",\"fields\":{\"center\":[12.5,-1,12.5],\"size\":[25,1,25]}}]}]}");
-            Object.Instantiate(parts, game.Resolve<CastlePreparation>().Castle.transform);
-        }
-
         private static void Open(string button, Game game)
         {
             Assert.True(Engine.Click(button));
