@@ -51,12 +51,13 @@ namespace NorsaVio.Tests
             Assert.Equal(now < 0.3f ? 2 - now / 0.15f : now > 0.7f ? (now - 0.7f) / 0.15f : 0, lamp.intensity, 2);
 
             game.EnterWorld();
+            Assert.True(Engine.Click("SettingsButton"));
+            Assert.True(Engine.SetToggle("DynamicSkyToggle", true));
             var clouds = Engine.Find("Clouds").transform;
             var turned = clouds.rotation;
             game.Wait(1);
             Assert.Equal(0.05f * Mathf.Rad2Deg, Quaternion.Angle(turned, clouds.rotation), 1);
 
-            Assert.True(Engine.Click("SettingsButton"));
             Assert.True(Engine.Type("TimeInput", "2024-06-21 12:00"));
             game.Wait(0.1f);
             Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), sun.transform.rotation) < 0.1f);

@@ -35,9 +35,10 @@ namespace NorsaVio.Tests
 
             TeleportTo(game, 40, 2485);
             Assert.Equal(new Vector3(40, 0, -2450), player.Position);
-            TeleportTo(game, -40, -20);
+            TeleportTo(game, 0, 20);
             Assert.True(game.Shows("CompassLabel: Center"));
             Assert.All(landmarks, l => Assert.True(l.activeSelf));
+            TeleportTo(game, -40, -20);
             Assert.Equal("map_castle", picture.texture.name);
             Open("MinimapButton", game);
             Assert.Equal(picture.rectTransform.rect.size / 2, game.Resolve<MapPanel>().Arrow.anchoredPosition);
@@ -275,10 +276,6 @@ namespace NorsaVio.Tests
             Assert.False(game.Sent("\"a\":\"exit\""));
         }
 
-        /// <summary>
-        /// What the castle prefab must hold and the bundle's Castle does not yet: a gate that a tap hits, and a
-        /// terrain under the castle ground (tiles x -50..-30, z -30..-10) that the castle map is laid on.
-        /// </summary>
         private static void Open(string button, Game game)
         {
             Assert.True(Engine.Click(button));
