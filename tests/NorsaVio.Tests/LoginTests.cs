@@ -113,13 +113,13 @@ namespace NorsaVio.Tests
             {
                 game.EnterWorld();
                 Assert.True(game.Sent("\"type\":\"chmap\",\"msg\":{\"map\":1}"));
-                game.Until(() => game.Shows("CompassLabel: South") && game.Shows("x: 45 y: 2440.5"), "the player on the south map");
+                game.Until(() => game.Shows("CompassLabel: South") && Engine.Find("User 7")?.transform.position == new UnityEngine.Vector3(45, 0, 2440.5f), "the player on the south map");
             }
 
             await using (var game = await Game.StartAsync(Game.With(Auth("{" + Hero + ",\"pos\":[\"0\",\"0\",\"0\",\"140\"]}"))))
             {
                 game.EnterWorld();
-                game.Until(() => game.Shows("CompassLabel: Center") && game.Shows("x: 40 y: 40"), "the player at the spawn point");
+                game.Until(() => game.Shows("CompassLabel: Center") && Engine.Find("User 7")?.transform.position == new UnityEngine.Vector3(40, 0, 40), "the player at the spawn point");
             }
         }
 

@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using NorsaVio.Environment.Map;
 using NorsaVio.Environment.Pools;
 using NorsaVio.Gameplay;
@@ -107,7 +109,11 @@ namespace NorsaVio.Tests
             Assert.True(Engine.Click("MoveModeSwitch"));
             game.Until(() => game.Sent("{\"a\":\"msg\",\"type\":\"mmode\",\"msg\":{\"mode\":1}}"), "the run mode sent");
             game.TapWorld(40, 47);
-            game.Until(() => game.Sent("\"msg\":{\"coords\":[\"40\",\"0\",\"40\"],\"target\":[\"40\",\"0\",\"47\"],\"action\":1,\"map\":0}"), "the walk sent");
+            game.Until(() => Moves(game) == 1, "the walk sent");
+            // The tilted camera's float maths leaves the tapped ground point a hair off 47.
+            var walk = JObject.Parse(game.Server.Requests.Single(r => r.Contains("\"type\":\"upd\"")))["msg"];
+            Assert.Equal("[\"40\",\"0\",\"40\"] 1 0", $"{walk["coords"].ToString(Formatting.None)} {walk["action"]} {walk["map"]}");
+            Assert.InRange(Vector3.Distance(new Vector3((float)walk["target"][0], (float)walk["target"][1], (float)walk["target"][2]), new Vector3(40, 0, 47)), 0, 0.01f);
 
             // After a second of running (3.5 units a second) the switch turns to walking and is locked.
             game.Until(() => game.Shows("[MoveModeSwitch] (disabled)"), "the run limit");
