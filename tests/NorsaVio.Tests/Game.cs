@@ -46,7 +46,8 @@ namespace NorsaVio.Tests
             {
                 field.SetValue(null, null);
             }
-            typeof(LauncherSettings).TypeInitializer.Invoke(null, null);
+            // A static constructor runs once per process, even when invoked by reflection: read the stored choice as it does.
+            typeof(LauncherSettings).GetProperty("Settings").SetValue(null, UnityEngine.JsonUtility.FromJson<LauncherSettings>(UnityEngine.PlayerPrefs.GetString("app_settings", "{}")));
             LoggingManager.ListLogs.Clear();
             Engine.EchoLog = System.Environment.GetEnvironmentVariable("NORSAVIO_TEST_LOG") == "1";
             var game = new Game

@@ -82,8 +82,7 @@ namespace NorsaVio.Tests
             Assert.False(game.Shows("[UseItemButton]"));
             BagAct(game, "Old sword", "WearButton", "{\"a\":\"wear\",\"item_id\":\"11\"}");
             BagAct(game, "Potion of health", "UseItemButton", "{\"a\":\"use_item\",\"item_id\":\"12\"}");
-            BagAct(game, "WearItem(Clone)", "TakeOffButton", "{\"a\":\"take_off\",\"item_id\":\"21\"}");
-            Assert.True(game.Shows("Blocks a little"));
+            BagAct(game, "WearItem(Clone)", "TakeOffButton", "{\"a\":\"take_off\",\"item_id\":\"21\"}", "Blocks a little");
 
             Assert.True(Engine.SetDropdown("TypeDropdown", 2));
             game.Until(() => game.Sent("{\"a\":\"bag\",\"type\":\"2\"}") && game.Shows("TypeDropdown = Potions"), "the type list");
@@ -91,10 +90,13 @@ namespace NorsaVio.Tests
             Assert.True(game.Shows("Text: Mushroom (3)") && game.Shows("Text: Log (5)") && !game.Shows("Old sword"));
         }
 
-        private static void BagAct(Game game, string item, string button, string request)
+        /// <summary>
+        /// Picks the item (its details show at once, until the bag's refresh clears them) and acts on it.
+        /// </summary>
+        private static void BagAct(Game game, string item, string button, string request, string details = "")
         {
             game.Wait(0.3f);
-            Assert.True(Engine.Click(item));
+            Assert.True(Engine.Click(item) && game.Shows(details));
             Assert.True(Engine.Click(button));
             game.Until(() => game.Sent(request), request);
         }
