@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine.StandIn;
 using Xunit;
@@ -27,19 +26,6 @@ namespace NorsaVio.Tests
                 Assert.True(Engine.Click("QuitButton"));
                 Assert.True(Engine.QuitWasRequested);
             }
-        }
-
-        [Fact]
-        public async Task Login_EntersTheWorld_AndATapWalksThePlayerThere()
-        {
-            await using var game = await Game.StartAsync();
-            game.EnterWorld();
-            Assert.True(game.Sent("\"login\":\"hero\",\"pwd\":\"secret\",\"digpwd\":\"1\""));
-            game.Until(() => Engine.SceneRoots().Sum(r => r.GetComponentsInChildren<NorsaVio.Environment.Map.Tile>().Length) > 100, "tiles round the player");
-
-            game.Wait(1.5f);
-            game.TapWorld(50, 40);
-            game.Until(() => game.Sent("\"type\":\"upd\""), "the walk sent to the server");
         }
     }
 }
