@@ -41,22 +41,14 @@ namespace UnityEngine.StandIn
         // then left (onEndEdit).
         public static bool Type(string name, string text)
         {
-            var field = UiTarget<Selectable>(name, s => (s is TMP_InputField || s is InputField) && s.IsInteractable());
+            var field = UiTarget<InputFieldBase>(name, s => s.IsInteractable());
             if (field == null)
             {
                 return false;
             }
             UiPress(field.gameObject, null, true);
-            if (field is TMP_InputField tmp)
-            {
-                tmp.text = text;
-                tmp.onEndEdit.Invoke(tmp.text);
-            }
-            else if (field is InputField legacy)
-            {
-                legacy.text = text;
-                legacy.onEndEdit.Invoke(legacy.text);
-            }
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
             return true;
         }
 
@@ -237,13 +229,9 @@ namespace UnityEngine.StandIn
             {
                 line = name + " = " + slider.value.ToString("0.###", CultureInfo.InvariantCulture);
             }
-            else if (sel is TMP_InputField tmpField)
+            else if (sel is InputFieldBase field)
             {
-                line = name + " = " + UiMask(tmpField.text, tmpField.contentType == TMP_InputField.ContentType.Password);
-            }
-            else if (sel is InputField field)
-            {
-                line = name + " = " + UiMask(field.text, field.contentType == InputField.ContentType.Password);
+                line = name + " = " + UiMask(field.text, field.contentType == InputFieldBase.ContentType.Password);
             }
             else if (sel is Toggle toggle)
             {

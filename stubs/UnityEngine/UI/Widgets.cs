@@ -342,7 +342,8 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : Selectable
+    // Both input fields (UI and TextMeshPro) share one body here: the members the code calls.
+    public abstract class InputFieldBase : Selectable
     {
         public enum ContentType
         {
@@ -406,11 +407,13 @@ namespace UnityEngine.UI
             set => m_ContentType = value;
         }
 
-        public void SetTextWithoutNotify(string value) => m_Text = value ?? "";
-
         public void ForceLabelUpdate()
         {
         }
+    }
+
+    public class InputField : InputFieldBase
+    {
     }
 
     public abstract class LayoutGroup : UIBehaviour
