@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using NorsaVio.Environment.Map;
+using NorsaVio.Environment.Map.Object.Decoration.Mountain.Provider;
 using NorsaVio.Environment.Weather;
 using NorsaVio.MapUpdateGenerator;
 using UnityEngine;
@@ -190,7 +191,21 @@ namespace NorsaVio.Tests
             Assert.All(rows.Zip(rows.Skip(1)), r => Assert.InRange(r.Second.Key - r.First.Key, 45, 59));
             Assert.All(rows.SelectMany(r => r.Zip(r.Skip(1))), m => Assert.InRange(m.Second[2] - m.First[2], 40, 59));
             Directory.Delete(Path.Combine(Application.dataPath, "Content"), true);
-            File.Delete(Path.Combine(Application.dataPath, "mountains.txt"));
+
+            // Put in place of the shipped file, the generated one loads as the game's mountains.
+            var shipped = Path.Combine(Application.dataPath, "Resources/mountains.txt");
+            var text = File.ReadAllText(shipped);
+            File.Move(Path.Combine(Application.dataPath, "mountains.txt"), shipped, true);
+            try
+            {
+                await game.DisposeAsync();
+                await using var next = await Game.StartAsync();
+                Assert.Equal(mountains.Length, next.Resolve<MountainsProvider>().Mountains.Length);
+            }
+            finally
+            {
+                File.WriteAllText(shipped, text);
+            }
         }
     }
 }

@@ -94,7 +94,8 @@ namespace NorsaVio.Tests
             Assert.NotNull(At<Herb>(40, 43));
             Assert.False(game.Sent("\"coll\""));
 
-            game.Push(J($"{{'cmd':'msg','fid':'2','type':'coll','msg':{{'itemid':{Id(37, 47)}}}}}"));
+            // The id of the item at (37, 47) as another client's process sends it.
+            game.Push(J("{'cmd':'msg','fid':'2','type':'coll','msg':{'itemid':1573863}}"));
             game.Until(() => !At<Mushroom>(37, 47), "the mushroom gone");
             Assert.NotNull(At<Herb>(40, 43));
         }

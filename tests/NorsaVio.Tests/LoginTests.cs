@@ -189,6 +189,18 @@ namespace NorsaVio.Tests
         }
 
         [Fact]
+        public async Task LoginReply_TeleportPastTheRetries_ShowsItsDialog_CloseReturnsToTheForm()
+        {
+            await using var game = await Game.StartAsync(Game.With(Auth("{\"a\":\"auth\",\"err\":\"teleport\"}")));
+            game.LogIn();
+            game.Until(() => game.Server.Requests.Count(r => r.Contains("\"a\":\"auth\"")) == 7, "six retries", 45);
+            // The error handler shows its own copy of each reply's error, with an Ok button.
+            game.Until(() => Engine.Click("Ok") && game.Shows("Label: Закрыть"), "the dialog");
+            Assert.True(Engine.Click("Закрыть"));
+            game.Until(() => !Engine.Click("Ok") && game.Shows("[LoginButton]") && !game.Shows("Процесс телепортации"), "the login form again");
+        }
+
+        [Fact]
         public async Task LoginReply_NewerVersion_Warns_UpdateOpensThePage_ContinueEntersTheWorld()
         {
             var console = Console.Out;

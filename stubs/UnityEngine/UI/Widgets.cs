@@ -137,8 +137,7 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private bool m_IsOn;
-        [NonSerialized] private ToggleGroup _group;
+        [SerializeField] private bool _isOn;
         [NonSerialized] private ToggleEvent _onValueChanged;
 
         public ToggleEvent onValueChanged
@@ -147,50 +146,19 @@ namespace UnityEngine.UI
             set => _onValueChanged = value;
         }
 
+        /// <summary>
+        /// Setting a new value tells the listeners; setting the same one does nothing.
+        /// </summary>
         public bool isOn
         {
-            get => m_IsOn;
-            set => Set(value, true);
-        }
-
-        public ToggleGroup group
-        {
-            get => _group;
+            get => _isOn;
             set
             {
-                _group?.toggles.Remove(this);
-                _group = value;
-                if (_group != null)
+                if (_isOn != value)
                 {
-                    _group.toggles.Add(this);
-                    if (m_IsOn)
-                    {
-                        _group.NotifyToggleOn(this);
-                    }
+                    _isOn = value;
+                    onValueChanged.Invoke(value);
                 }
-            }
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void Set(bool value, bool sendCallback)
-        {
-            if (m_IsOn == value)
-            {
-                return;
-            }
-            m_IsOn = value;
-            if (_group != null && _group.isActiveAndEnabled && IsActive())
-            {
-                if (m_IsOn || (!_group.AnyTogglesOn() && !_group.allowSwitchOff))
-                {
-                    m_IsOn = true;
-                    _group.NotifyToggleOn(this, sendCallback);
-                }
-            }
-            if (m_IsOn == value && sendCallback)
-            {
-                onValueChanged.Invoke(m_IsOn);
             }
         }
 
@@ -200,44 +168,6 @@ namespace UnityEngine.UI
             {
                 isOn = !isOn;
             }
-        }
-    }
-
-    public class ToggleGroup : UIBehaviour
-    {
-        [SerializeField] private bool m_AllowSwitchOff;
-        internal readonly List<Toggle> toggles = new List<Toggle>();
-
-        public bool allowSwitchOff
-        {
-            get => m_AllowSwitchOff;
-            set => m_AllowSwitchOff = value;
-        }
-
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            foreach (var t in toggles.Where(t => t != toggle).ToArray())
-            {
-                if (sendCallback)
-                {
-                    t.isOn = false;
-                }
-                else
-                {
-                    t.SetIsOnWithoutNotify(false);
-                }
-            }
-        }
-
-        public bool AnyTogglesOn() => toggles.Any(t => t && t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t && t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            var old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            NotifyToggleOn(null, sendCallback);
-            m_AllowSwitchOff = old;
         }
     }
 

@@ -163,11 +163,12 @@ namespace NorsaVio.Services.Authorization
             if (response.err != "teleport")
                 return false;
             
-            // Awaiting reconnection
-            if (_countTryAuth > 0)
-            {
+            // Awaiting reconnection; the retries stay in the paused state that the first one enters.
+            if (!_appFsm.EqualsState(_pausedState))
                 _appFsm.ChangeState(_pausedState);
 
+            if (_countTryAuth > 0)
+            {
                 // Sleep blocks the calling thread for 5 s before re-sending. Up to 6 retries are
                 // made before the dialog appears.
                 Thread.Sleep(5000);
@@ -180,7 +181,6 @@ namespace NorsaVio.Services.Authorization
                     new[] { new MessageButtonConfig("Закрыть", () => { _appFsm.ChangeState(_appFsm.PrevState); }) });
                 
                 _pausedState.OnResume = () => messagePanel.Close();
-                _appFsm.ChangeState(_pausedState);
             }
             
             return true;

@@ -12,8 +12,14 @@ namespace NorsaVio.Environment.Map.Object.Interactive
         {
             // The id comes from the text of the two numbers joined together. Different pairs can
             // yield the same text, for example (1, 23) and (12, 3).
+            // The hash is computed here, as string.GetHashCode differs between processes.
             var res = string.Format("{0}{1}", x, y);
-            return res.GetHashCode();
+            var hash = 0;
+            foreach (var c in res)
+            {
+                hash = hash * 31 + c;
+            }
+            return hash;
         }
 
         public void DisposeItem()

@@ -22,9 +22,8 @@ namespace NorsaVio.Environment.Map.Object.Decoration.Mountain.Provider
 
         public void Initialize()
         {
-            // Every line must be valid, including the last one; a trailing newline produces an
-            // empty line, which makes the parser throw.
-            var lines = Resources.Load<TextAsset>(MountainsPath).text.Split('\n');
+            // Every line must be valid; the newline that ends the generator's last line is dropped.
+            var lines = Resources.Load<TextAsset>(MountainsPath).text.TrimEnd('\n').Split('\n');
             _mountains = new MountainConfig[lines.Length];
             for (var i = 0; i < lines.Length; i++)
             {
