@@ -92,8 +92,6 @@ namespace NorsaVio.Network
     /// </summary>
     public static class APIResponseExtensions
     {
-        public static APIResponse GetResponseObject(this string message) => APIResponse.GetResponseObject(message);
-
         public static T GetResponseOfType<T>(this string message) => APIResponse.GetResponseOfType<T>(message);
 
         public static bool GetMessageResponseType(this string message, out string type) =>
