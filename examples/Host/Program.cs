@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using NorsaVio.Launcher;
 using UnityEngine;
@@ -45,6 +46,7 @@ namespace NorsaVio.Host
                 }
                 Frame(clock);
             }
+            Engine.EndScenes();
         }
 
         private static void Frame(Stopwatch clock)
@@ -58,20 +60,37 @@ namespace NorsaVio.Host
             clock.Restart();
         }
 
-        private static void Run(string command)
+        // Runs one command line; false when its object or component is not found.
+        public static bool Run(string command)
         {
-            var words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var line = command.Trim();
+            var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
             {
-                return;
+                return true;
             }
             string Arg(int i) => words.Length > i ? words[i] : "";
             float Number(int i) => float.Parse(Arg(i), CultureInfo.InvariantCulture);
+            var name = line.Substring(words[0].Length).Trim();
             bool done = true;
             switch (words[0])
             {
-                case "click": done = Engine.Click(Arg(1)); break;
-                case "press": done = Engine.PointerDown(Arg(1)); break;
+                case "click": done = Engine.Click(name); break;
+                case "press": done = Engine.PointerDown(name); break;
+                case "clickat":
+                    words = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+                    done = Engine.PointerClick(Arg(1), new Vector2(Number(2), Number(3)));
+                    break;
+                case "axis": Engine.SetAxis(Arg(1), Number(2)); break;
+                case "add":
+                    // As a developer drops a script on a new object of the open scene in the editor.
+                    var type = typeof(AppConfig).Assembly.GetTypes().FirstOrDefault(t => typeof(MonoBehaviour).IsAssignableFrom(t) && (t.Name == name || t.FullName == name));
+                    done = type != null;
+                    if (done)
+                    {
+                        new GameObject(type.Name, type);
+                    }
+                    break;
                 case "type": done = Engine.Type(Arg(1), Arg(2)); break;
                 case "toggle": done = Engine.SetToggle(Arg(1), Arg(2) != "off"); break;
                 case "slider": done = Engine.SetSlider(Arg(1), Number(2)); break;
@@ -95,12 +114,13 @@ namespace NorsaVio.Host
                     break;
                 case "screen": Console.WriteLine(Engine.DumpScreen()); break;
                 case "quit": Application.Quit(); break;
-                default: Console.WriteLine("commands: click|press|type|toggle|slider|dropdown NAME [VALUE], tap X Y, tapworld X Z, key NAME, wait SECONDS, screen, quit"); break;
+                default: Console.WriteLine("commands: click|press NAME, type|toggle|slider|dropdown|axis NAME VALUE, clickat NAME X Y, add COMPONENT, tap X Y, tapworld X Z, key NAME, wait SECONDS, screen, quit"); break;
             }
             if (!done)
             {
                 Console.WriteLine($"not found: {command}");
             }
+            return done;
         }
     }
 }

@@ -15,6 +15,7 @@ namespace HybridWebSocket
         private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
         private readonly object _sendLock = new object();
         private Task _sendChain = Task.CompletedTask;
+        private Task _run = Task.CompletedTask;
         private bool _closeRequested;
 
         public event WebSocketOpenEventHandler OnOpen;
@@ -29,7 +30,7 @@ namespace HybridWebSocket
 
         public void Connect()
         {
-            Task.Run(RunAsync);
+            _run = Task.Run(RunAsync);
         }
 
         public void Close(WebSocketCloseCode code = WebSocketCloseCode.Normal, string reason = null)
@@ -43,6 +44,8 @@ namespace HybridWebSocket
 
             var status = (WebSocketCloseStatus)(code == WebSocketCloseCode.NotSet ? WebSocketCloseCode.Normal : code);
             Enqueue(() => _socket.CloseOutputAsync(status, reason ?? string.Empty, CancellationToken.None));
+            // A blocking close: what was sent before it goes out, and the server's close ends the receive loop.
+            _run.Wait(TimeSpan.FromSeconds(2));
         }
 
         public void Send(byte[] data)

@@ -156,6 +156,15 @@ namespace UnityEngine.StandIn
 
         internal static void RequestScene(int index) => _pendingScene = index;
 
+        // The program's exit, as Unity ends it: every object of the open scenes is destroyed (OnDisable, OnDestroy).
+        public static void EndScenes()
+        {
+            foreach (var root in SceneRoots())
+            {
+                DestroyNow(root);
+            }
+        }
+
         private static void ProcessSceneLoad()
         {
             if (!(_pendingScene is int index))

@@ -172,18 +172,18 @@ namespace NorsaVio.Tests
             await using var game = await Game.StartAsync(Game.With(LiftRule, MagicRule));
             StartBattle(game);
             OpenList(game, "AbilsButton");
-            Cast(game, "Plague");
+            Cast(game, "Plague (1)");
             Assert.True(Engine.Click("Enemy(Clone)"));
             Sends(game, "{\"a\":\"cast\",\"toid\":\"2\",\"cid\":\"601\"}");
             OpenList(game, "AbilsButton");
-            Cast(game, "Poison");
+            Cast(game, "Poison (1)");
             Assert.True(Engine.Click("Obstacle(Clone)"));
             Sends(game, "{\"a\":\"cast\",\"x\":\"3\",\"y\":\"3\",\"cid\":\"602\"}");
 
             OpenList(game, "AbilsButton");
             Assert.True(Engine.Click("KnightButton"));
             game.Wait(0.1f);
-            Cast(game, "Shield wall");
+            Cast(game, "Shield wall (1)");
             game.Until(() => game.Shows("Limits lifted"), "the cast reply");
             Assert.True(Engine.Click("PartSelectorButton"));
             game.Wait(0.1f);
@@ -233,13 +233,11 @@ namespace NorsaVio.Tests
         }
 
         /// <summary>
-        /// The cast button of the listed entry that shows this name.
+        /// The cast button of the listed entry that shows this text.
         /// </summary>
-        private static void Cast(Game game, string name)
+        private static void Cast(Game game, string label)
         {
-            var item = Items().Single(i => i.gameObject.activeInHierarchy && i.Text.text.StartsWith(name));
-            item.CastButton.name = "Cast " + name;
-            Assert.True(Engine.Click("Cast " + name));
+            Assert.True(Host.Program.Run($"click {label}/CastButton"));
             game.Wait(0.1f);
         }
 

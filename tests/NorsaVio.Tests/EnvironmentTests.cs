@@ -126,8 +126,7 @@ namespace NorsaVio.Tests
             var water = Place(game, "{'name':'Water','components':[{'type':'MaterialDisplacement'}]}").GetComponent<MeshRenderer>();
             var mill = Place(game, "{'name':'Mill','components':[{'type':'RotationConstant','fields':{'_axis':[0,1,0],'_inversion':true}}]}").transform;
             var caption = Place(game, "{'name':'Caption','components':[{'type':'TextMover'}]}").transform;
-            Engine.SetAxis("Horizontal", 1);
-            Engine.SetAxis("Vertical", -0.5f);
+            Assert.True(Host.Program.Run("axis Horizontal 1") && Host.Program.Run("axis Vertical -0.5"));
             game.Wait(0.1f);
             var yaw = mill.eulerAngles.y;
             var clock = Stopwatch.StartNew();
@@ -175,11 +174,10 @@ namespace NorsaVio.Tests
             File.WriteAllText(Path.Combine(dir, "items_0.json"), Cell(new[] { "-10", "80", "w1" }, new[] { "-12.5", "82.5", "k1" }, new[] { "-8", "83", "m1" }, new[] { "-13", "80", "s1" }));
             File.WriteAllText(Path.Combine(dir, "mushrooms.json"), Cell(new[] { "-9.5", "79" }));
             await using var game = await Game.StartAsync();
-            var tools = new GameObject("DevTools", typeof(MountainsGenerator), typeof(UpdateMapObjects));
+            Assert.True(Host.Program.Run("add MountainsGenerator") && Host.Program.Run("add UpdateMapObjects"));
             game.EnterWorld();
             game.Until(() => Engine.SceneRoots().Sum(r => r.GetComponentsInChildren<NorsaVio.Environment.Map.Tile>().Length) > 100, "tiles round the player");
-            UnityEngine.Object.Destroy(tools);
-            game.Wait(0.1f);
+            Engine.EndScenes();
 
             var items = JsonConvert.DeserializeObject<string[][][][]>(File.ReadAllText(Path.Combine(dir, "items_0.json")))[99][103];
             Assert.Equal(new[] { null, null, "m1", "s1" }, items.Select(e => e?[2]));

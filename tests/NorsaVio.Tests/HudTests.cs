@@ -83,7 +83,7 @@ namespace NorsaVio.Tests
 
             Open("ChatButton", game);
             Assert.True(game.Shows("12:00 Bob: Hello"));
-            Assert.True(Engine.PointerDown("12:00 Bob: Hello"));
+            Assert.True(Host.Program.Run("press 12:00 Bob: Hello"));
             Assert.True(game.Shows("Nickname: Bob"));
             Assert.True(Engine.PointerDown("Пожаловаться"));
             game.Until(() => game.Sent("{\"a\":\"complaint\",\"id\":\"7\",\"fromnick\":\"Bob\"}"), "the complaint");
@@ -272,7 +272,9 @@ namespace NorsaVio.Tests
             game.Wait(0.1f);
             Assert.True(Engine.Click("Yes"));
             Assert.True(Engine.QuitWasRequested);
-            game.Until(() => game.Sent("{\"a\":\"logout\"}"), "the logout");
+            // The host ends the scene as the program quits: the socket's close delivers what was sent before it.
+            Engine.EndScenes();
+            Assert.True(game.Sent("{\"a\":\"logout\"}"));
             Assert.False(game.Sent("\"a\":\"exit\""));
         }
 

@@ -149,7 +149,7 @@ namespace NorsaVio.Tests
                 game.Server.SetScenario("[" + Auth("{\"a\":\"auth\",\"err\":\"wrong town\",\"err_town_name\":\"Oakvale\",\"err_town_url\":\"https://oakvale.example/\"}") + "]");
                 Assert.True(Engine.Click("LoginButton"));
                 game.Until(() => game.Shows("Вы находитесь в другом городе."), "the town error");
-                Assert.True(Engine.Click("В Oakvale"));
+                Assert.True(Host.Program.Run("click В Oakvale"));
                 Assert.Contains("OpenURL: https://oakvale.example/", output.ToString());
                 Assert.True(Engine.Click("Закрыть"));
                 Engine.Click("Ok");

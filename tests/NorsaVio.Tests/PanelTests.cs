@@ -204,6 +204,9 @@ namespace NorsaVio.Tests
             Assert.True(game.Shows("x: 60 y: 60 [102 102]"));
 
             Assert.True(Engine.Click("MinimapButton"));
+            // A bad coordinate's exception is logged, and the game goes on.
+            var errors = Engine.ErrorCount;
+            Assert.True(Engine.Type("TeleportX", "abc") && Engine.Click("TeleportToButton") && Engine.ErrorCount == errors + 1);
             Assert.True(Engine.Type("TeleportX", "40") && Engine.Type("TeleportY", "-2490"));
             Assert.True(Engine.Click("TeleportToButton"));
             game.Wait(0.5f);
@@ -247,9 +250,9 @@ namespace NorsaVio.Tests
 
         private static void DoubleClickMap(Game game, float x, float y)
         {
-            Assert.True(Engine.PointerClick("Map", new Vector2(x, y)));
+            Assert.True(Host.Program.Run($"clickat Map {x} {y}"));
             game.Wait(0.1f);
-            Assert.True(Engine.PointerClick("Map", new Vector2(x, y)));
+            Assert.True(Host.Program.Run($"clickat Map {x} {y}"));
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the player's hand on Unity's UI (the input module); the engine is not available here.
 // The UI part of the player-loop API: deliver clicks and typing to named widgets, list the screen.
-// Name lookup: only active-in-hierarchy scene objects; a name may be a path suffix ("Panel/Close").
+// Name lookup: only active-in-hierarchy scene objects; a name may be a path suffix ("Panel/Close"), and each
+// part of it an object's name or the text that the object shows ("Elixir of vigor/CastButton").
 // When several objects match, the last one in hierarchy order wins: Unity draws later siblings on
 // top, so that is the one a player would hit.
 using System;
@@ -144,8 +145,8 @@ namespace UnityEngine.StandIn
         {
             for (var i = path.Length - 1; i >= 0; i--, t = t.parent)
             {
-                // The last name may also be the text that the object shows, as a player reads a button.
-                if (t == null || t.name != path[i] && (i < path.Length - 1 || UiLabel(t) != path[i]))
+                // A name may also be the text that the object shows, as a player reads a button or a row.
+                if (t == null || t.name != path[i] && UiLabel(t) != path[i])
                 {
                     return false;
                 }

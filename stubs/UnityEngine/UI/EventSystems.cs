@@ -142,6 +142,7 @@ namespace UnityEngine.EventSystems
 
     // Unity's ExecuteEvents rules: a component gets an event if it implements the handler and, when it
     // is a Behaviour, is active and enabled; a hierarchy event goes to the nearest such object upwards.
+    // A handler's exception is logged and the event goes on.
     internal static class UIEvents
     {
         private static bool Eligible<T>(Component c) => c is T && (c is not Behaviour b || b.isActiveAndEnabled);
@@ -157,7 +158,14 @@ namespace UnityEngine.EventSystems
             {
                 if (Eligible<T>(c))
                 {
-                    call((T)(object)c);
+                    try
+                    {
+                        call((T)(object)c);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                     any = true;
                 }
             }
