@@ -182,13 +182,10 @@ namespace NorsaVio.Tests
         {
             await using var game = await Game.StartAsync();
             game.EnterWorld();
-            // As the scene holds it: the dropdown and toggle under it, the toggle and the apply button calling it.
-            var switcher = Object.Instantiate(Engine.PrefabFromJson("{\"name\":\"ScreenResolution\",\"components\":[{\"type\":\"ScreenResolutionSwitcher\",\"fields\":{\"_dropdown\":{\"ref\":\"Resolution\"},\"_toggle\":{\"ref\":\"FullScreen\"}}}],\"children\":[{\"name\":\"Resolution\",\"components\":[{\"type\":\"TMPro.TMP_Dropdown\"}]},{\"name\":\"FullScreen\",\"components\":[{\"type\":\"UnityEngine.UI.Toggle\"}]},{\"name\":\"Apply\",\"components\":[{\"type\":\"UnityEngine.UI.Button\"}]}]}")).GetComponent<ScreenResolutionSwitcher>();
-            switcher.GetComponentInChildren<Toggle>().onValueChanged.AddListener(switcher.SetFullScreen);
-            switcher.GetComponentInChildren<Button>().onClick.AddListener(switcher.Apply);
-            game.Wait(0.1f);
-            Assert.True(game.Shows("Resolution = 1920x1080"));
-            Assert.True(game.Shows("[x] FullScreen"));
+            Open("SettingsButton", game);
+            var options = game.Resolve<SettingsPanel>().GetComponentInChildren<TMPro.TMP_Dropdown>().options.Select(o => o.text);
+            Assert.Equal(new[] { "1280x720", "1600x900", "1920x1080" }, options);
+            Assert.True(game.Shows("Resolution = 1920x1080") && game.Shows("[x] FullScreen"));
 
             Assert.True(Engine.SetDropdown("Resolution", 0) && Engine.SetToggle("FullScreen", false));
             Assert.Equal((1920, true), (Screen.width, Screen.fullScreen));

@@ -1,4 +1,7 @@
 // Stand-in for Unity's asset side (engine not available here): Instantiate cloning, serialized-field rules, blank placeholders, prefab/asset JSON and Resources files.
+// Prefab form: {"name","components":[{"type":"<full name>","fields":{...}}],"children":[...]}; {"ref":"A/B"} is the object at that path.
+// A persistent listener, as the inspector wires a Button's or Toggle's event: "onClick":{"_persistentCalls":[{"target":{"ref":"A"},
+// "method":"Apply"}]}; the target's component with a method of the event's signature is called; a clone's calls target the clone.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -208,6 +208,7 @@ namespace UnityEngine
             new Resolution { width = 1280, height = 720, refreshRate = 60 },
             new Resolution { width = 1600, height = 900, refreshRate = 60 },
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 2560, height = 1440, refreshRate = 144 },
         };
 
         public static void SetResolution(int w, int h, bool full)

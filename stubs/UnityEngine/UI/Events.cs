@@ -1,7 +1,9 @@
 // Stand-in for Unity's UnityEngine.Events (UnityAction, UnityEvent); the engine is not available here.
-// Listeners are runtime-only: the list is not serialized, so a clone never shares its prefab's listeners.
+// Runtime listeners are not serialized, so a clone never shares its prefab's listeners. Persistent calls (a
+// target object and a method name, as the inspector sets them; from prefab data) are, and run first.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -12,9 +14,17 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     [Serializable]
+    public class PersistentCall
+    {
+        public Object target;
+        public string method;
+    }
+
+    [Serializable]
     public abstract class UnityEventBase<TAction> where TAction : Delegate
     {
         [NonSerialized] private List<TAction> _calls;
+        [SerializeField] private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
 
         private List<TAction> Calls => _calls ??= new List<TAction>();
 
@@ -23,7 +33,11 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() => Calls.Clear();
 
         // A copy, so listeners may add or remove listeners while the event runs, as in Unity.
-        protected TAction[] Listeners() => Calls.ToArray();
+        protected TAction[] Listeners() => _persistentCalls.Where(p => p.target != null).Select(Bind).Where(d => d != null).Concat(Calls).ToArray();
+
+        // A target GameObject stands for the first of its components that has the method.
+        private static TAction Bind(PersistentCall p) => (p.target is GameObject g ? g.GetComponents<Component>() : new[] { p.target })
+            .Select(t => (TAction)Delegate.CreateDelegate(typeof(TAction), t, p.method, false, false)).FirstOrDefault(d => d != null);
     }
 
     [Serializable]

@@ -2,7 +2,8 @@
 // Toggle, ToggleGroup, Slider, ScrollRect, InputField, layout components) and Canvas/CanvasGroup;
 // the engine is not available here. Widgets hold their state and fire their events; nothing is drawn.
 // Serialized state uses Unity's field names (m_IsOn, m_Value, ...) so prefab data can set it.
-// Events live in [NonSerialized] fields, so a clone gets its own listeners, as in Unity.
+// A clone never gets its original's runtime listeners, as in Unity; Button's and Toggle's events are serialized
+// fields, to carry their persistent calls (UnityEngine.Events; prefab form in Core/Assets.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -113,7 +114,7 @@ namespace UnityEngine.UI
         {
         }
 
-        [NonSerialized] private ButtonClickedEvent _onClick;
+        [SerializeField] private ButtonClickedEvent _onClick;
 
         public ButtonClickedEvent onClick
         {
@@ -138,7 +139,7 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private bool _isOn;
-        [NonSerialized] private ToggleEvent _onValueChanged;
+        [SerializeField] private ToggleEvent _onValueChanged;
 
         public ToggleEvent onValueChanged
         {
