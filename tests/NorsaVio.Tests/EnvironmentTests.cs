@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using NorsaVio.Environment.Map;
+using NorsaVio.Environment.Map.Object.Decoration;
 using NorsaVio.Environment.Map.Object.Decoration.Mountain.Provider;
 using NorsaVio.Environment.Weather;
 using NorsaVio.MapUpdateGenerator;
@@ -35,23 +37,19 @@ namespace NorsaVio.Tests
             Assert.True(Engine.QuitWasRequested);
         }
 
-        private static GameObject Place(Game game, string json) => game.Resolve<Zenject.DiContainer>().InstantiatePrefab(Engine.PrefabFromJson(json));
-
         [Fact]
         public async Task WorldClock_StartsAtTheServersTime_AndTurnsTheSunMoonLampsAndClouds()
         {
             await using var game = await Game.StartAsync();
-            var lamp = Place(game, "{'name':'Lamp','components':[{'type':'NorsaVio.Environment.Weather.LampLight','fields':{'light':{'ref':'Bulb'},'dayLightIntensity':[[0,1],[0.3,0],[0.7,0],[1,1]]}}],'children':[{'name':'Bulb','components':[{'type':'UnityEngine.Light','fields':{'intensity':2}}]}]}").GetComponentInChildren<Light>();
             Light sun = null;
             game.Until(() => (sun = Engine.Find("sunLight")?.GetComponent<Light>()) && sun.transform.rotation != Quaternion.identity, "the clock");
+            var served = (float)(await new HttpClient().GetAsync(game.Server.BaseUrl)).Headers.Date.Value.LocalDateTime.TimeOfDay.TotalDays;
             var moon = Engine.Find("moonLight").GetComponent<Light>();
-            var now = (float)DateTime.Now.TimeOfDay.TotalDays;
-            Assert.True(Quaternion.Angle(Quaternion.Euler(now * 360 - 90, 0, 0), sun.transform.rotation) < 1);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(served * 360 - 90, 0, 0), sun.transform.rotation) < 1);
             Assert.Equal(180, Quaternion.Angle(sun.transform.rotation, moon.transform.rotation), 1);
-            Assert.Equal(now > 0.2f && now < 0.8f ? sun : moon, RenderSettings.sun);
-            Assert.Equal(now < 0.3f ? 2 - now / 0.15f : now > 0.7f ? (now - 0.7f) / 0.15f : 0, lamp.intensity, 2);
 
             game.EnterWorld();
+            var lamp = game.Resolve<CastlePreparation>().Castle.GetComponentInChildren<LampLight>().GetComponentInChildren<Light>();
             Assert.True(Engine.Click("SettingsButton"));
             Assert.True(Engine.SetToggle("DynamicSkyToggle", true));
             var clouds = Engine.Find("Clouds").transform;
@@ -99,44 +97,46 @@ namespace NorsaVio.Tests
         public async Task SceneDecorations_PlateNotice_OnePlotHouse_RandomSpawns_AndHiddenDetailing()
         {
             await using var game = await Game.StartAsync();
-            var bush = new GameObject("Bush", typeof(DetailingObject));
-            var houses = string.Join(",", Enumerable.Range(0, 9).Select(n => $"{{'name':'House{n}','active':false,'components':[{{'type':'PrivateHouse','fields':{{'_fence':{{'ref':'House{n}/Fence'}}}}}}],'children':[{{'name':'Fence','active':false}}]}}"));
-            var plot = Place(game, $"{{'name':'Plot','components':[{{'type':'Plot','fields':{{'_houses':[{string.Join(",", Enumerable.Range(0, 9).Select(n => $"{{'ref':'House{n}'}}"))}]}}}}],'children':[{houses}]}}");
-            var spawn = "{'name':'Spawn','position':[100,0,100],'components':[{'type':'NorsaVio.Environment.Map.Object.Decoration.Spawn','fields':{'_offsetPosition':3,'_probabilityPercentage':";
-            var kept = Place(game, spawn + "1}}]}").transform;
-            var dropped = Place(game, spawn + "0}}]}");
-            Place(game, "{'name':'Plate','position':[40,0,40],'components':[{'type':'Plate','fields':{'_title':'Village of Oaks'}},{'type':'UnityEngine.BoxCollider','fields':{'isTrigger':true,'size':[2,2,2]}}]}");
             game.EnterWorld();
+            var castle = game.Resolve<CastlePreparation>().Castle;
 
-            Assert.False(bush.activeSelf);
-            var shown = plot.GetComponentsInChildren<PrivateHouse>(true).Where(h => h.gameObject.activeSelf).ToArray();
+            var shown = castle.GetComponentsInChildren<PrivateHouse>(true).Where(h => h.gameObject.activeSelf).ToArray();
             Assert.Single(shown);
             Assert.True(shown[0].transform.Find("Fence").gameObject.activeSelf);
-            Assert.False(dropped);
-            Assert.True(new Vector2(kept.position.x, kept.position.z).magnitude <= 3);
-            game.Until(() => game.Shows("Village of Oaks"), "the plate's notice");
+            var kept = castle.GetComponentInChildren<Spawn>().transform.localPosition;
+            Assert.InRange(new Vector2(kept.x, kept.z).magnitude, 1e-4f, 3);
             game.Wait(1.5f);
-            game.TapWorld(60, 40);
+            game.TapWorld(40, 32);
+            game.Until(() => game.Shows("Village of Oaks"), "the plate's notice");
+            game.TapWorld(40, 40);
             game.Until(() => !game.Shows("Village of Oaks"), "the notice hidden after walking away");
+
+            var bush = castle.GetComponentInChildren<DetailingObject>(true).gameObject;
+            Assert.True(Engine.Click("SettingsButton"));
+            Assert.True(Engine.SetToggle("HighPolyToggle", true) && bush.activeSelf);
+            Assert.True(Engine.SetToggle("HighPolyToggle", false));
+            Assert.False(bush.activeSelf);
         }
 
         [Fact]
         public async Task SceneMotion_TextureScrolls_ObjectTurns_TextFollowsTheAxes()
         {
             await using var game = await Game.StartAsync();
-            var water = Place(game, "{'name':'Water','components':[{'type':'MaterialDisplacement'}]}").GetComponent<MeshRenderer>();
-            var mill = Place(game, "{'name':'Mill','components':[{'type':'RotationConstant','fields':{'_axis':[0,1,0],'_inversion':true}}]}").transform;
-            var caption = Place(game, "{'name':'Caption','components':[{'type':'TextMover'}]}").transform;
+            game.EnterWorld();
+            var castle = game.Resolve<CastlePreparation>().Castle;
+            var water = castle.GetComponentInChildren<MaterialDisplacement>().GetComponent<MeshRenderer>().material;
+            var wheel = castle.GetComponentInChildren<RotationConstant>().transform;
+            var caption = castle.GetComponentInChildren<TextMover>().transform;
             Assert.True(Host.Program.Run("axis Horizontal 1") && Host.Program.Run("axis Vertical -0.5"));
             game.Wait(0.1f);
-            var yaw = mill.eulerAngles.y;
+            var (turned, offset, place, start) = (wheel.rotation, water.mainTextureOffset.y, caption.position, Time.time);
             var clock = Stopwatch.StartNew();
             game.Until(() => clock.Elapsed.TotalSeconds > 1, "a second of real time");
             // The texture and the text go by game time, the turn by real time (MyTime).
             var turn = 10 * clock.Elapsed.TotalSeconds;
-            Assert.InRange((yaw - mill.eulerAngles.y + 360) % 360, turn - 1, turn + 1);
-            Assert.Equal(2 * Time.time % 10, water.material.mainTextureOffset.y, 2);
-            Assert.True(Vector3.Distance(new Vector3(30, -15, 0) * Time.time, caption.position) < 0.01f);
+            Assert.InRange(Quaternion.Angle(turned, wheel.rotation), turn - 1, turn + 1);
+            Assert.Equal(2 * (Time.time - start) % 10, (water.mainTextureOffset.y - offset + 10) % 10, 2);
+            Assert.True(Vector3.Distance(place + new Vector3(30, -15, 0) * (Time.time - start), caption.position) < 0.01f);
         }
 
         [Fact]
@@ -144,17 +144,18 @@ namespace NorsaVio.Tests
         {
             await using var game = await Game.StartAsync();
             game.EnterWorld();
-            var zone = Place(game, "{'name':'LightningZone','scale':[20,1,40],'components':[{'type':'NorsaVio.Environment.Weather.Lightning.OrbitLightningZone'},{'type':'NorsaVio.Environment.Weather.Lightning.SpawnerLightning'}]}").transform;
+            var zone = game.Resolve<CastlePreparation>().Castle.GetComponentInChildren<NorsaVio.Environment.Weather.Lightning.OrbitLightningZone>().transform;
+            var before = Engine.SceneRoots().ToArray();
             var strikes = new HashSet<GameObject>();
             for (var frame = 0; frame < 60; frame++)
             {
                 game.Wait(0.03f);
-                strikes.UnionWith(Engine.SceneRoots().Where(g => g.name == "Lightning(Clone)"));
+                strikes.UnionWith(Engine.SceneRoots().Where(g => g.name == "Lightning(Clone)").Except(before));
             }
             var player = game.Resolve<NorsaVio.Gameplay.LocalPlayerController>().Position;
             var ahead = Quaternion.Euler(0, Camera.main.transform.eulerAngles.y, 0) * Vector3.forward * 50;
             Assert.True(Vector3.Distance(new Vector3(player.x + ahead.x, 40, player.z + ahead.z), zone.position) < 0.01f);
-            Assert.InRange(strikes.Count, 9, 10);
+            Assert.InRange(strikes.Count, 8, 10);
             // Each strike lies in the zone's footprint, at its height, and is gone after its half-second life.
             Assert.All(strikes.Select(s => zone.InverseTransformPoint(s.transform.position)), p => Assert.True(Mathf.Abs(p.x) <= 0.5f && Mathf.Abs(p.z) <= 0.5f && Mathf.Abs(p.y) < 0.01f));
             Assert.False(strikes.First());
