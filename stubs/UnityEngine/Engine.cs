@@ -23,11 +23,9 @@ namespace UnityEngine.StandIn
 
         public static Func<int, bool> SceneBuilder { get; set; }
         public static int ActiveSceneIndex { get; set; }
-        public static event Action QuitRequested;
         public static bool QuitWasRequested { get; private set; }
         public static int ErrorCount { get; private set; }
         public static bool EchoLog { get; set; } = true;
-        public static event Action<int, string> Logged;
 
         public static string DataDir
         {
@@ -83,9 +81,7 @@ namespace UnityEngine.StandIn
         }
 
         public static void MouseDown(int button) => Input.queuedDown.Add(KeyCode.Mouse0 + button);
-        public static void SetMousePosition(Vector2 screenPoint) => Input.mousePosition = screenPoint;
         public static void SetAxis(string axisName, float value) => Input.axes[axisName] = value;
-        public static void Scroll(float delta) => Input.queuedScroll = new Vector2(0, delta);
 
         public static IEnumerable<GameObject> SceneRoots() => Roots.Where(t => !t.destroyed && t.go.inScene).Select(t => t.go).ToArray();
 
@@ -151,7 +147,6 @@ namespace UnityEngine.StandIn
         internal static void RequestQuit()
         {
             QuitWasRequested = true;
-            QuitRequested?.Invoke();
         }
 
         internal static void RequestScene(int index) => _pendingScene = index;
@@ -191,7 +186,6 @@ namespace UnityEngine.StandIn
             {
                 ErrorCount++;
             }
-            Logged?.Invoke(level, text);
             var prefix = level == 1 ? "Warning: " : level == 2 ? "Error: " : level == 3 ? "Exception: " : "";
             if (!EchoLog)
             {
@@ -241,7 +235,6 @@ namespace UnityEngine.StandIn
                 Roots.RemoveAt(i);
             }
         }
-        internal static int RootIndex(GameObject g) => Roots.IndexOf(g.tr);
         internal static List<Transform> RootList(GameObject g) => g.inScene && g.tr.parentTr == null ? Roots : null;
 
         internal static void ReplaceRootTransform(Transform old, Transform now)
@@ -250,15 +243,6 @@ namespace UnityEngine.StandIn
             if (i >= 0)
             {
                 Roots[i] = now;
-            }
-        }
-
-        internal static void MarkDontDestroy(Object target)
-        {
-            var g = target as GameObject ?? (target as Component)?.gameObject;
-            if (g != null)
-            {
-                g.tr.root.go.dontDestroy = true;
             }
         }
 
@@ -302,8 +286,6 @@ namespace UnityEngine.StandIn
                 return null;
             }
         }
-
-        internal static void InvokeAssetMessage(Object asset, string name) => Call(asset, name);
 
         private static bool Running(MonoBehaviour mb) => !mb.destroyed && mb.enabledFlag && mb.go.inScene && mb.go.activeInHierarchy;
 

@@ -39,33 +39,6 @@ namespace UnityEngine.StandIn
 
         public static GameObject PrefabFromJson(string json) => BuildPrefab(JObject.Parse(json), null);
 
-        public static Object AssetFromJson(string json, Type type)
-        {
-            var j = JObject.Parse(json);
-            return typeof(GameObject) == type || typeof(Component).IsAssignableFrom(type) ? Narrow(BuildPrefab(j, null), type) : BuildAsset(j, type, null);
-        }
-
-        public static void FillBlanks(Object target)
-        {
-            BuildingAssets++;
-            try
-            {
-                if (target is GameObject g)
-                {
-                    FillTree(g, new HashSet<(object, string)>());
-                }
-                else
-                {
-                    var owner = target is Component c && !c.go.inScene ? c.go : null;
-                    Fill(target, owner, new List<Type> { target.GetType() }, new HashSet<(object, string)>());
-                }
-            }
-            finally
-            {
-                BuildingAssets--;
-            }
-        }
-
         internal static bool LoadImageInto(Texture2D texture, byte[] data)
         {
             try

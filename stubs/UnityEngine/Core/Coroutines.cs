@@ -45,8 +45,5 @@ namespace UnityEngine
         private bool _done;
 
         public virtual bool isDone => _done;
-        public virtual float progress => isDone ? 1f : 0f;
-
-        protected internal void SetDone() => _done = true;
     }
 }

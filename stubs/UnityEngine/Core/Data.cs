@@ -17,7 +17,6 @@ namespace UnityEngine
 
         internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
         public static Object Load(string path, Type type)
@@ -107,12 +106,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static void DeleteKey(string key)
-        {
-            Data.Remove(key);
-            Save();
-        }
-
         public static void Save()
         {
             var data = Data;
@@ -143,7 +136,6 @@ namespace UnityEngine
             return JsonConvert.DeserializeObject(json, type, Settings);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
 
@@ -175,10 +167,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public int buildIndex { get; }
-        public string name => buildIndex >= 0 ? "Scene" + buildIndex : "";
-        public bool IsValid() => buildIndex >= 0;
-        public static bool operator ==(Scene a, Scene b) => a.buildIndex == b.buildIndex;
-        public static bool operator !=(Scene a, Scene b) => a.buildIndex != b.buildIndex;
         public bool Equals(Scene o) => buildIndex == o.buildIndex;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => buildIndex;

@@ -57,8 +57,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => activeSelfFlag && (tr.parentTr is null || tr.parentTr.go.activeInHierarchy);
-        public Scene scene => new Scene(inScene ? Engine.ActiveSceneIndex : -1);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -137,12 +135,6 @@ namespace UnityEngine
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 
@@ -203,21 +195,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = tr; t != null; t = t.parentTr)
-            {
-                if (includeInactive || t.go.activeInHierarchy)
-                {
-                    list.AddRange(t.go.GetComponents<T>());
-                }
-            }
-            return list.ToArray();
-        }
-
-        public static GameObject Find(string name) => Engine.Find(name);
     }
 
     public class Component : Object
@@ -226,11 +203,6 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go?.tr;
-        public string tag
-        {
-            get => go.tag;
-            set => go.tag = value;
-        }
 
         internal override string GetName() => go?.name ?? base.GetName();
 
@@ -248,21 +220,13 @@ namespace UnityEngine
 
         public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => go.TryGetComponent(type, out component);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public Component[] GetComponents(Type type) => go.GetComponents(type);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => go.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => go.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => go.GetComponentInParent(type, includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -320,23 +284,5 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, coroutines.FirstOrDefault(c => c.root == routine));
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var c in coroutines.Where(c => c.methodName == methodName).ToArray())
-            {
-                Engine.StopCoroutine(this, c);
-            }
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var c in coroutines.ToArray())
-            {
-                Engine.StopCoroutine(this, c);
-            }
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

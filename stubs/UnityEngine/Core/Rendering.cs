@@ -7,28 +7,18 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
-        BGRA32 = 14,
-        DXT1 = 10,
-        DXT5 = 12,
     }
 
     public enum FilterMode
     {
-        Point,
         Bilinear,
-        Trilinear,
     }
 
     public enum TextureWrapMode
     {
-        Repeat,
         Clamp,
-        Mirror,
-        MirrorOnce,
     }
 
     public class Texture : Object
@@ -78,74 +68,14 @@ namespace UnityEngine
             h = Math.Max(0, height);
             _rgba = rgba ?? new byte[w * h * 4];
         }
-
-        public byte[] GetRawTextureData() => _rgba;
-
-        public Color32 GetPixel32(int x, int y)
-        {
-            x = Math.Clamp(x, 0, Math.Max(0, w - 1));
-            y = Math.Clamp(y, 0, Math.Max(0, h - 1));
-            var i = (y * w + x) * 4;
-            return i + 3 < _rgba.Length ? new Color32(_rgba[i], _rgba[i + 1], _rgba[i + 2], _rgba[i + 3]) : default;
-        }
-
-        public Color GetPixel(int x, int y) => GetPixel32(x, y);
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= w || y >= h)
-            {
-                return;
-            }
-            Color32 c = color;
-            var i = (y * w + x) * 4;
-            _rgba[i] = c.r;
-            _rgba[i + 1] = c.g;
-            _rgba[i + 2] = c.b;
-            _rgba[i + 3] = c.a;
-        }
-
-        public Color32[] GetPixels32()
-        {
-            var r = new Color32[w * h];
-            for (var i = 0; i < r.Length; i++)
-            {
-                r[i] = new Color32(_rgba[i * 4], _rgba[i * 4 + 1], _rgba[i * 4 + 2], _rgba[i * 4 + 3]);
-            }
-            return r;
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            for (var i = 0; i < colors.Length && i < w * h; i++)
-            {
-                _rgba[i * 4] = colors[i].r;
-                _rgba[i * 4 + 1] = colors[i].g;
-                _rgba[i * 4 + 2] = colors[i].b;
-                _rgba[i * 4 + 3] = colors[i].a;
-            }
-        }
-
-        public Color[] GetPixels() => GetPixels32().Select(c => (Color)c).ToArray();
-        public void SetPixels(Color[] colors) => SetPixels32(colors.Select(c => (Color32)c).ToArray());
-
-        public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
-        {
-        }
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
 
@@ -197,12 +127,6 @@ namespace UnityEngine
             set => SetColor("_Color", value);
         }
 
-        public Texture mainTexture
-        {
-            get => GetTexture("_MainTex");
-            set => SetTexture("_MainTex", value);
-        }
-
         public Vector2 mainTextureOffset
         {
             get => GetTextureOffset("_MainTex");
@@ -211,13 +135,9 @@ namespace UnityEngine
 
         private T Get<T>(string key, T fallback) => _props.TryGetValue(key, out var v) && v is T t ? t : fallback;
 
-        public bool HasProperty(string n) => _props.ContainsKey(n) || n == "_Color" || n == "_MainTex";
         public void SetColor(string n, Color value) => _props[n] = value;
         public Color GetColor(string n) => Get(n, n == "_Color" ? Color.white : Color.black);
-        public void SetFloat(string n, float value) => _props[n] = value;
-        public float GetFloat(string n) => Get(n, 0f);
         public void SetTexture(string n, Texture value) => _props[n] = value;
-        public Texture GetTexture(string n) => Get<Texture>(n, null);
         public void SetTextureOffset(string n, Vector2 value) => _props[n + "_ST_O"] = value;
         public Vector2 GetTextureOffset(string n) => Get(n + "_ST_O", Vector2.zero);
 
@@ -245,34 +165,7 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        private Vector3[] _vertices = new Vector3[0];
-
-        public Vector3[] vertices
-        {
-            get => (Vector3[])_vertices.Clone();
-            set
-            {
-                _vertices = value ?? new Vector3[0];
-                RecalculateBounds();
-            }
-        }
-
-        public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
-
-        public void RecalculateBounds()
-        {
-            if (_vertices.Length == 0)
-            {
-                return;
-            }
-            var b = new Bounds(_vertices[0], Vector3.zero);
-            foreach (var v in _vertices)
-            {
-                b.Encapsulate(v);
-            }
-            bounds = b;
-        }
     }
 
     public class TextAsset : Object
@@ -305,34 +198,18 @@ namespace UnityEngine
         }
 
         public byte[] bytes => _bytes;
-        public long dataSize => _bytes.Length;
         public override string ToString() => text;
     }
 
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-
-        public Mesh mesh
-        {
-            get => sharedMesh ??= new Mesh();
-            set => sharedMesh = value;
-        }
     }
 
     public class Renderer : Component
     {
         private Material[] _shared = new Material[0];
         [NonSerialized] private bool _instanced;
-        private bool _enabled = true;
-
-        public bool enabled
-        {
-            get => _enabled;
-            set => _enabled = value;
-        }
-
-        public bool isVisible => _enabled && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
         {
@@ -340,16 +217,6 @@ namespace UnityEngine
             set
             {
                 _shared = new[] { value };
-                _instanced = false;
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get => (Material[])_shared.Clone();
-            set
-            {
-                _shared = value ?? new Material[0];
                 _instanced = false;
             }
         }
@@ -367,16 +234,6 @@ namespace UnityEngine
                 return _shared[0];
             }
             set => sharedMaterial = value;
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                Instance();
-                return (Material[])_shared.Clone();
-            }
-            set => sharedMaterials = value;
         }
 
         private void Instance()
@@ -405,29 +262,6 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh;
-    }
-
-    public class LineRenderer : Renderer
-    {
-        private Vector3[] _points = new Vector3[0];
-
-        public int positionCount
-        {
-            get => _points.Length;
-            set => Array.Resize(ref _points, Math.Max(0, value));
-        }
-
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public bool useWorldSpace { get; set; } = true;
-        public void SetPosition(int index, Vector3 p) => _points[index] = p;
-        public Vector3 GetPosition(int index) => _points[index];
-
-        public void SetPositions(Vector3[] positions)
-        {
-            Array.Copy(positions, _points, Math.Min(positions.Length, _points.Length));
-        }
     }
 
     public class Camera : Behaviour
@@ -484,24 +318,17 @@ namespace UnityEngine
     {
         public float intensity = 1f;
         public Color color = Color.white;
-        public float range = 10f;
     }
 
     public class AudioSource : Behaviour
     {
-        public float volume = 1f;
-        public bool loop;
-
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public class TextMesh : Component
     {
         public string text = "";
-        public Color color = Color.white;
-        public int fontSize;
     }
 
     public class TerrainData : Object
@@ -531,10 +358,7 @@ namespace UnityEngine
     {
         private LOD[] _lods = new LOD[0];
 
-        public bool enabled { get; set; } = true;
-        public int lodCount => _lods.Length;
         public float size { get; set; } = 1f;
-        public LOD[] GetLODs() => (LOD[])_lods.Clone();
         public void SetLODs(LOD[] lods) => _lods = lods == null ? new LOD[0] : (LOD[])lods.Clone();
 
         public void RecalculateBounds()
@@ -557,8 +381,6 @@ namespace UnityEngine
         private readonly Dictionary<int, object> _params = new Dictionary<int, object>();
         private readonly HashSet<int> _triggers = new HashSet<int>();
 
-        public float speed = 1f;
-
         public static int StringToHash(string name)
         {
             unchecked
@@ -572,15 +394,11 @@ namespace UnityEngine
             }
         }
 
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => _params[id] = value;
         public float GetFloat(int id) => _params.TryGetValue(id, out var v) && v is float f ? f : 0f;
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => _params[id] = value;
         public bool GetBool(int id) => _params.TryGetValue(id, out var v) && v is bool b && b;
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => _triggers.Add(id);
-        public bool IsTriggerSet(int id) => _triggers.Contains(id);
     }
 
     public class ParticleSystem : Component
@@ -594,15 +412,6 @@ namespace UnityEngine
         public bool loop = true;
         public EmissionModule emission => _emission;
         public ShapeModule shape => _shape;
-        public bool isPlaying => _playing && gameObject.activeInHierarchy;
-
-        public void Play()
-        {
-            _playing = true;
-            _playStart = Time.time;
-        }
-
-        public void Stop() => _playing = false;
 
         public bool IsAlive() => IsAlive(true);
 
@@ -627,7 +436,6 @@ namespace UnityEngine
         [Serializable]
         public class EmissionModule
         {
-            public bool enabled { get; set; } = true;
             public MinMaxCurve rateOverTime { get; set; } = 10f;
 
             public float rateOverTimeMultiplier
@@ -640,7 +448,6 @@ namespace UnityEngine
         [Serializable]
         public class ShapeModule
         {
-            public bool enabled { get; set; } = true;
             public SkinnedMeshRenderer skinnedMeshRenderer { get; set; }
         }
     }

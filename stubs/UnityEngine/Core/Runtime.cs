@@ -24,7 +24,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
 
         internal static void Reset()
         {
@@ -40,94 +39,18 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
         Escape = 27,
-        Space = 32,
-        Alpha0 = 48,
-        Alpha1 = 49,
-        Alpha2 = 50,
-        Alpha3 = 51,
-        Alpha4 = 52,
-        Alpha5 = 53,
-        Alpha6 = 54,
-        Alpha7 = 55,
-        Alpha8 = 56,
-        Alpha9 = 57,
-        A = 97,
-        B = 98,
-        C = 99,
-        D = 100,
-        E = 101,
-        F = 102,
-        G = 103,
-        H = 104,
-        I = 105,
-        J = 106,
-        K = 107,
-        L = 108,
-        M = 109,
-        N = 110,
-        O = 111,
-        P = 112,
-        Q = 113,
-        R = 114,
-        S = 115,
-        T = 116,
-        U = 117,
-        V = 118,
-        W = 119,
-        X = 120,
-        Y = 121,
-        Z = 122,
-        Delete = 127,
-        KeypadEnter = 271,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
-        Insert = 277,
-        Home = 278,
-        End = 279,
-        PageUp = 280,
-        PageDown = 281,
-        F1 = 282,
-        F2 = 283,
-        F3 = 284,
-        F4 = 285,
-        F5 = 286,
-        F6 = 287,
-        F7 = 288,
-        F8 = 289,
-        F9 = 290,
-        F10 = 291,
-        F11 = 292,
-        F12 = 293,
-        RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308,
         Mouse0 = 323,
         Mouse1 = 324,
-        Mouse2 = 325,
     }
 
     public enum TouchPhase
     {
-        Began,
         Moved,
-        Stationary,
-        Ended,
-        Canceled,
     }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
@@ -150,10 +73,8 @@ namespace UnityEngine
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKey(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
 
         internal static void BeginFrame()
@@ -226,31 +147,13 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17,
-    }
-
     public static class Application
     {
         public static string version => Environment.GetEnvironmentVariable("NORSAVIO_APP_VERSION") is { Length: > 0 } v ? v : "1.0.0";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isMobilePlatform => false;
-        public static bool isEditor => false;
-        public static int targetFrameRate { get; set; } = -1;
         public static string persistentDataPath => Engine.DataDir;
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 
         public static void Quit() => Engine.RequestQuit();
-        public static void Quit(int exitCode) => Engine.RequestQuit();
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
     }
 
@@ -263,7 +166,6 @@ namespace UnityEngine
     public enum ShadowQuality
     {
         Disable,
-        HardOnly,
         All,
     }
 
@@ -301,12 +203,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Engine.Write(0, message);
-        public static void Log(object message, Object context) => Engine.Write(0, message);
         public static void LogWarning(object message) => Engine.Write(1, message);
-        public static void LogWarning(object message, Object context) => Engine.Write(1, message);
         public static void LogError(object message) => Engine.Write(2, message);
-        public static void LogError(object message, Object context) => Engine.Write(2, message);
         public static void LogException(Exception exception) => Engine.Write(3, exception);
-        public static void LogException(Exception exception, Object context) => Engine.Write(3, exception);
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public enum Space
     {
-        World,
         Self,
     }
 
@@ -245,14 +244,6 @@ namespace UnityEngine
 
         private static float Div(float a, float b) => b == 0 ? a : a / b;
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r)
-        {
-            rotation = r;
-            position = p;
-        }
-
-        public int GetSiblingIndex() => parentTr != null ? parentTr.children.IndexOf(this) : Engine.RootIndex(go);
-
         public void SetSiblingIndex(int index)
         {
             var list = parentTr != null ? parentTr.children : Engine.RootList(go);
@@ -261,17 +252,6 @@ namespace UnityEngine
                 return;
             }
             list.Insert(Math.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (var c in children.ToArray())
-            {
-                c.SetParent(null, true);
-            }
         }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -291,11 +271,9 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Translate(Vector3 t) => Translate(t, Space.Self);
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
         public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
 
         public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
 
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
@@ -307,33 +285,6 @@ namespace UnityEngine
             else
             {
                 rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRot * Quaternion.AngleAxis(angle, axis);
-            }
-            else
-            {
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            }
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            var d = worldPosition - position;
-            if (d != Vector3.zero)
-            {
-                rotation = Quaternion.LookRotation(d, worldUp);
             }
         }
 
