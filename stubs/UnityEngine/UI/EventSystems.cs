@@ -37,13 +37,9 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject => _selected ? _selected : null;
-        public bool alreadySelecting => _selecting;
 
         // True while Engine.Click/PointerDown/PointerClick/Type deliver a pointer event to the UI.
         public bool IsPointerOverGameObject() => pointerOverUI > 0;
-        public bool IsPointerOverGameObject(int pointerId) => pointerOverUI > 0;
-
-        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
@@ -76,8 +72,6 @@ namespace UnityEngine.EventSystems
 
     public abstract class AbstractEventData
     {
-        public bool used { get; private set; }
-        public void Use() => used = true;
     }
 
     public class BaseEventData : AbstractEventData
@@ -88,25 +82,16 @@ namespace UnityEngine.EventSystems
         }
 
         public EventSystem eventSystem { get; }
-        public GameObject selectedObject => eventSystem ? eventSystem.currentSelectedGameObject : null;
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton
-        {
-            Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
 
         public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
         public int clickCount { get; set; }
         public GameObject pointerPress { get; set; }
     }

@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (TMPro: TMP_Text, TextMeshProUGUI, TextMeshPro, TMP_InputField,
+// Stand-in for TextMesh Pro (TMPro: TMP_Text, TextMeshProUGUI, TMP_InputField,
 // TMP_Dropdown); the engine is not available here. Text is not rendered: `bounds` gives a size from
 // the text (width = longest line chars * fontSize * 0.5, height = lines * fontSize * 1.2, rich-text
 // tags not counted, no word wrap).
@@ -12,26 +12,12 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257,
-        Top = 258,
-        TopRight = 260,
-        Left = 513,
-        Center = 514,
-        Right = 516,
-        BottomLeft = 1025,
-        Bottom = 1026,
-        BottomRight = 1028
-    }
-
     public abstract class TMP_Text : MaskableGraphic
     {
         private static readonly Regex Tags = new Regex("<[^<>]+>");
 
         [SerializeField] protected string m_text = "";
         [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
 
         public virtual string text
         {
@@ -39,30 +25,9 @@ namespace TMPro
             set => m_text = value ?? "";
         }
 
-        public float fontSize
-        {
-            get => m_fontSize;
-            set => m_fontSize = value;
-        }
-
-        public TextAlignmentOptions alignment
-        {
-            get => m_textAlignment;
-            set => m_textAlignment = value;
-        }
-
         public Bounds bounds => new Bounds(Vector3.zero, Measure());
-        public Bounds textBounds => bounds;
-        public float preferredWidth => Measure().x;
-        public float preferredHeight => Measure().y;
 
         internal static string StripTags(string s) => Tags.Replace(s ?? "", "");
-
-        public void SetText(string value) => text = value;
-
-        public void ForceMeshUpdate()
-        {
-        }
 
         private Vector3 Measure()
         {
@@ -77,10 +42,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 
@@ -126,24 +87,12 @@ namespace TMPro
             set => _onValueChanged = value;
         }
 
-        public List<OptionData> options
-        {
-            get => m_Options;
-            set
-            {
-                m_Options = value ?? new List<OptionData>();
-                RefreshShownValue();
-            }
-        }
-
         // As in TMP: ignored when unchanged or when there are no options, else clamped to the options.
         public int value
         {
             get => m_Value;
             set => Set(value, true);
         }
-
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         private void Set(int input, bool sendCallback)
         {
@@ -162,12 +111,6 @@ namespace TMPro
         public void AddOptions(List<string> options)
         {
             m_Options.AddRange(options.Select(o => new OptionData(o)));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
             RefreshShownValue();
         }
 

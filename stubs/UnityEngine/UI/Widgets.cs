@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI widgets (Graphic, Image, RawImage, Text, Selectable, Button,
-// Toggle, ToggleGroup, Slider, ScrollRect, InputField, layout components) and Canvas/CanvasGroup;
-// the engine is not available here. Widgets hold their state and fire their events; nothing is drawn.
+// Toggle, Slider, ScrollRect, InputField); the engine is not available here.
+// Widgets hold their state and fire their events; nothing is drawn.
 // Serialized state uses Unity's field names (m_IsOn, m_Value, ...) so prefab data can set it.
 // Events live in [NonSerialized] fields, so a clone gets its own listeners, as in Unity.
 using System;
@@ -15,18 +15,11 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] protected Color m_Color = Color.white;
-        [SerializeField] private bool m_RaycastTarget = true;
 
         public virtual Color color
         {
             get => m_Color;
             set => m_Color = value;
-        }
-
-        public virtual bool raycastTarget
-        {
-            get => m_RaycastTarget;
-            set => m_RaycastTarget = value;
         }
 
         public RectTransform rectTransform => transform as RectTransform;
@@ -80,22 +73,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] private bool m_Interactable = true;
 
-        public bool interactable
-        {
-            get => m_Interactable;
-            set => m_Interactable = value;
-        }
-
         public virtual bool IsInteractable() => m_Interactable;
-
-        public virtual void Select()
-        {
-            var es = EventSystem.current;
-            if (es != null && !es.alreadySelecting)
-            {
-                es.SetSelectedGameObject(gameObject);
-            }
-        }
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
@@ -190,36 +168,6 @@ namespace UnityEngine.UI
             set => _onValueChanged = value;
         }
 
-        public float minValue
-        {
-            get => m_MinValue;
-            set
-            {
-                m_MinValue = value;
-                Set(m_Value, true);
-            }
-        }
-
-        public float maxValue
-        {
-            get => m_MaxValue;
-            set
-            {
-                m_MaxValue = value;
-                Set(m_Value, true);
-            }
-        }
-
-        public bool wholeNumbers
-        {
-            get => m_WholeNumbers;
-            set
-            {
-                m_WholeNumbers = value;
-                Set(m_Value, true);
-            }
-        }
-
         public virtual float value
         {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
@@ -249,27 +197,7 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        [SerializeField] private RectTransform m_Content;
-
-        public RectTransform content
-        {
-            get => m_Content;
-            set => m_Content = value;
-        }
-
         public Vector2 normalizedPosition { get; set; } = new Vector2(0f, 1f);
-
-        public float horizontalNormalizedPosition
-        {
-            get => normalizedPosition.x;
-            set => normalizedPosition = new Vector2(value, normalizedPosition.y);
-        }
-
-        public float verticalNormalizedPosition
-        {
-            get => normalizedPosition.y;
-            set => normalizedPosition = new Vector2(normalizedPosition.x, value);
-        }
     }
 
     // Both input fields (UI and TextMeshPro) share one body here: the members the code calls.
@@ -278,15 +206,7 @@ namespace UnityEngine.UI
         public enum ContentType
         {
             Standard,
-            Autocorrected,
-            IntegerNumber,
-            DecimalNumber,
-            Alphanumeric,
-            Name,
-            EmailAddress,
             Password,
-            Pin,
-            Custom
         }
 
         [Serializable]
@@ -344,80 +264,5 @@ namespace UnityEngine.UI
 
     public class InputField : InputFieldBase
     {
-    }
-
-    public abstract class LayoutGroup : UIBehaviour
-    {
-    }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class GridLayoutGroup : LayoutGroup
-    {
-    }
-
-    public class ContentSizeFitter : UIBehaviour
-    {
-    }
-
-    public class LayoutElement : UIBehaviour
-    {
-    }
-
-    public class CanvasScaler : UIBehaviour
-    {
-    }
-
-    public class Shadow : UIBehaviour
-    {
-    }
-
-    public class Outline : Shadow
-    {
-    }
-
-    public class Mask : UIBehaviour
-    {
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-        }
-    }
-}
-
-namespace UnityEngine
-{
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
-    }
-
-    [RequireComponent(typeof(RectTransform))]
-    public sealed class Canvas : Behaviour
-    {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
