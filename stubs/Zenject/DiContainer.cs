@@ -62,22 +62,6 @@ namespace Zenject
             return (T)Resolve(typeof(T), null, false, null, null);
         }
 
-        public T TryResolve<T>() where T : class
-        {
-            return (T)Resolve(typeof(T), null, true, null, null);
-        }
-
-        public List<T> ResolveAll<T>()
-        {
-            return Matches(typeof(T), null).Select(b => (T)GetInstance(b)).ToList();
-        }
-
-        public T Instantiate<T>(params object[] extraArgs)
-        {
-            var args = new ArgList(extraArgs.Select(a => a.GetType()).ToArray(), extraArgs);
-            return (T)Instantiate(typeof(T), args, null);
-        }
-
         public void Inject(object obj)
         {
             InjectMembers(obj, null);

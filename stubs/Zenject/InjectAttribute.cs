@@ -10,14 +10,6 @@ namespace Zenject
         public bool Optional { get; set; }
     }
 
-    public class InjectOptionalAttribute : InjectAttribute
-    {
-        public InjectOptionalAttribute()
-        {
-            Optional = true;
-        }
-    }
-
     public class ZenjectException : Exception
     {
         public ZenjectException(string message) : base(message)

@@ -90,15 +90,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool ClearCache()
-        {
-            if (Directory.Exists(Root))
-            {
-                Directory.Delete(Root, true);
-            }
-            return true;
-        }
-
         internal static void Store(CachedAssetBundle cachedBundle, byte[] data)
         {
             var file = PathOf(cachedBundle.name, cachedBundle.hash);
@@ -123,7 +114,6 @@ namespace UnityEngine
         }
 
         public Hash128 GetAssetBundleHash(string assetBundleName) => _hashes.TryGetValue(assetBundleName, out var h) ? h : default;
-        public string[] GetAllAssetBundles() => _hashes.Keys.ToArray();
     }
 
     public class AssetBundle : Object
@@ -151,11 +141,6 @@ namespace UnityEngine
 
         internal static AssetBundle FromAssets(JObject assets, string bundleName) => assets == null ? null : new AssetBundle(assets) { name = bundleName };
 
-        public static AssetBundle LoadFromMemory(byte[] binary) => FromAssets(ParseAssets(binary), "");
-
-        public string[] GetAllAssetNames() => _assets.Properties().Select(p => p.Name).ToArray();
-
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 
         // By exact name, else ignoring case, else by file name without extension (as Unity also accepts).
@@ -214,11 +199,6 @@ namespace UnityEngine
                 return TextAsset.FromBytes(bytes, name);
             }
             return asset["text"] != null ? new TextAsset((string)asset["text"]) { name = name } : null;
-        }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            _loaded.Clear();
         }
     }
 }

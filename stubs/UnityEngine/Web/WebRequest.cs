@@ -153,7 +153,6 @@ namespace UnityEngine.Networking
         protected byte[] bytes;
 
         public virtual byte[] data => bytes;
-        public virtual string text => bytes == null ? null : Encoding.UTF8.GetString(bytes);
 
         // Takes the response body; returns an error text when the data cannot be used.
         internal virtual string Receive(byte[] body)
