@@ -81,6 +81,8 @@ namespace TMPro
         [SerializeField] private int m_Value;
         [NonSerialized] private DropdownEvent _onValueChanged;
 
+        public List<OptionData> options => m_Options;
+
         public DropdownEvent onValueChanged
         {
             get => _onValueChanged ??= new DropdownEvent();
