@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using NorsaVio.Environment.Map.Object.Interactive;
 using NorsaVio.Environment.Map.Object.Interactive.Chest;
 using NorsaVio.Environment.Map.Object.Interactive.Herb;
@@ -220,8 +221,13 @@ namespace NorsaVio.Tests
 
             game.TapWorld(-490, -395);
             game.Until(() => game.Sent("{\"a\":\"ship_in\",\"shid\":1}"), "boarding");
-            game.TapWorld(-490, -395);
-            game.Until(() => game.Sent("{\"a\":\"ship_out\",\"shid\":1,\"pos\":[-490.0,0.0,-395.0]}"), "leaving");
+            var ship = Seen<Ship>().Single(s => s.Id == 1).transform;
+            Assert.True(Host.Program.Run("axis Vertical 1"));
+            game.Until(() => ship.position.x > -489, "the ship sailing forward");
+            Assert.True(Host.Program.Run("axis Vertical 0"));
+            var at = ship.position;
+            game.TapWorld(at.x, at.z);
+            game.Until(() => game.Sent("{\"a\":\"ship_out\",\"shid\":1,\"pos\":" + JsonConvert.SerializeObject(new[] { at.x, at.y, at.z }) + "}"), "leaving");
             Assert.False(game.Sent("\"type\":\"upd\""));
         }
 
