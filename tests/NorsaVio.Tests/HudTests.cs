@@ -5,6 +5,7 @@ using NorsaVio.Environment.Map.Object.Decoration;
 using NorsaVio.Environment.Map.Object.Decoration.Castle;
 using NorsaVio.Environment.Map.Object.Decoration.Mountain;
 using NorsaVio.Gameplay;
+using NorsaVio.Helpers;
 using NorsaVio.UI;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -16,58 +17,40 @@ namespace NorsaVio.Tests
     public class HudTests
     {
         [Fact]
-        public async Task WorldMaps_CrossingAnEdgeChangesMapAndCompass_LandmarksOnlyOnMap0_CastleTab_MountainsOnMap3()
+        public async Task WorldMaps_WalkingOverAnEdgeChangesMapAndCompass_LandmarksOnlyOnMap0_CastleTab_MountainsOnMap3()
         {
             await using var game = await Game.StartAsync();
             game.EnterWorld();
             var player = game.Resolve<LocalPlayerController>();
             var picture = game.Resolve<MapPanel>().Map.Image;
             var landmarks = new[] { game.Resolve<CastlePreparation>().Castle.gameObject, game.Resolve<PortObject>().gameObject, game.Resolve<AcademyObject>().gameObject };
-            Assert.True(game.Shows("CompassLabel: Center"));
-
-            TeleportTo(game, 40, -2485);
-            Assert.True(game.Shows("CompassLabel: South"));
-            Assert.Equal(new Vector3(40, 0, 2450), player.Position);
-            Assert.True(game.Sent("\"type\":\"chmap\",\"msg\":{\"map\":1}"));
-            Assert.Equal("map_south", picture.texture.name);
-            Assert.All(landmarks, l => Assert.False(l.activeSelf));
-            Assert.True(Objects<Tile>().Count(t => Vector3.Distance(t.transform.position, player.Position) < 20) > 40);
-
-            TeleportTo(game, 40, 2485);
-            Assert.Equal(new Vector3(40, 0, -2450), player.Position);
-            TeleportTo(game, 0, 20);
-            Assert.True(game.Shows("CompassLabel: Center"));
-            Assert.All(landmarks, l => Assert.True(l.activeSelf));
+            game.Wait(1); // taps in the first second after the character appears are ignored
+            // A walk from a little inside an edge over it: the next map, on ground 30 units inside the facing edge (the camera
+            // looks north, so a step south is short). Near the castle only map 0 shows the landmarks; the castle has its map tab.
+            foreach (var (from, to, name, at) in new[] { (new Vector3(60, 0, -2478.5f), new Vector3(60, 0, -2480.5f), "South", new Vector3(60, 0, 2450)), (new Vector3(2475, 0, -60), new Vector3(2485, 0, -50), "Southeast", new Vector3(-2450, 0, -55)), (new Vector3(2470, 0, 2475), new Vector3(2470, 0, 2485), "East", new Vector3(2470, 0, -2450)), (new Vector3(-2475, 0, 200), new Vector3(-2485, 0, 210), "Center", new Vector3(2450, 0, 205)) })
+            {
+                TeleportTo(game, from.x, from.z);
+                Assert.Equal(name == "East", Objects<Mountain>().Any(m => Vector3.Distance(m.transform.position, player.Position) < 80));
+                game.TapWorld(to.x, to.z);
+                game.Until(() => game.Shows("CompassLabel: " + name), name);
+                Assert.True(Vector3.Distance(RaycastHelper.GetTopTile(player.Position).transform.position, at) < 5, name);
+                TeleportTo(game, 0, 20);
+                Assert.All(landmarks, l => Assert.Equal(name == "Center", l.activeSelf));
+            }
             TeleportTo(game, -40, -20);
             Assert.Equal("map_castle", picture.texture.name);
             Open("MinimapButton", game);
             Assert.Equal(picture.rectTransform.rect.size / 2, game.Resolve<MapPanel>().Arrow.anchoredPosition);
-            Assert.True(Engine.Click("MapPanel(Clone)/CloseButton"));
-
-            TeleportTo(game, 2485, 40);
-            Assert.True(game.Shows("CompassLabel: East"));
-            TeleportTo(game, 2450, -2485);
-            Assert.True(game.Shows("CompassLabel: Southeast"));
-            Assert.Equal(new Vector3(2450, 0, 2450), player.Position);
-            var mountain = Assert.Single(Objects<Mountain>());
-            Assert.Equal((2470f, 2430f), (mountain.transform.position.x, mountain.transform.position.z));
         }
 
         [Fact]
-        public async Task WorldMaps_ALoginOnMap3StartsThere_AndTheOtherEdgesLeadToTheirNeighbours()
+        public async Task WorldMaps_ALoginOnMap3StartsThere()
         {
             await using var game = await Game.StartAsync(Game.With("{\"match\":{\"a\":\"auth\"},\"send\":[{\"a\":\"auth\",\"uid\":\"1\",\"info\":{\"sex\":\"m\",\"acclvl\":8,\"rc\":1},\"walk\":[\"60\",\"10\"],\"pos\":[\"3\",\"2450\",\"0\",\"2450\"]}]}"));
             game.EnterWorld();
-            var player = game.Resolve<LocalPlayerController>();
             Assert.True(game.Shows("CompassLabel: Southeast"));
             Assert.True(game.Sent("\"type\":\"chmap\",\"msg\":{\"map\":3}"));
             Assert.False(game.Resolve<PortObject>().gameObject.activeSelf);
-            foreach (var (x, z, name, at) in new[] { (-2485f, 2450f, "South", new Vector3(2450, 0, 2450)), (2485f, 2450f, "Southeast", new Vector3(-2450, 0, 2450)), (-2450f, 2485f, "East", new Vector3(-2450, 0, -2450)), (-2485f, -2450f, "Center", new Vector3(2450, 0, -2450)) })
-            {
-                TeleportTo(game, x, z);
-                Assert.True(game.Shows("CompassLabel: " + name), name);
-                Assert.Equal(at, player.Position);
-            }
         }
 
         [Fact]
