@@ -167,7 +167,7 @@ namespace UnityEngine.StandIn
                 return;
             }
             _pendingScene = null;
-            foreach (var root in SceneRoots().Where(g => !g.dontDestroy))
+            foreach (var root in SceneRoots())
             {
                 DestroyNow(root);
             }

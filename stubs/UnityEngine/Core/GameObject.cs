@@ -14,7 +14,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfFlag = true;
         internal bool inScene;
-        internal bool dontDestroy;
         internal Transform tr;
 
         public GameObject() : this("New Game Object")

@@ -403,8 +403,6 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        private bool _playing = true;
-        private float _playStart;
         private readonly EmissionModule _emission = new EmissionModule();
         private readonly ShapeModule _shape = new ShapeModule();
 
@@ -417,7 +415,7 @@ namespace UnityEngine
 
         public bool IsAlive(bool withChildren)
         {
-            var alive = _playing && (loop || Time.time - _playStart < duration);
+            var alive = loop || Time.time < duration;
             return alive || (withChildren && GetComponentsInChildren<ParticleSystem>().Any(p => p != this && p.IsAlive(false)));
         }
 

@@ -63,10 +63,9 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> releaseNext = new HashSet<KeyCode>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        internal static Vector2 queuedScroll;
 
         public static Vector3 mousePosition { get; internal set; }
-        public static Vector2 mouseScrollDelta { get; internal set; }
+        public static Vector2 mouseScrollDelta => Vector2.zero;
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
 
@@ -86,8 +85,6 @@ namespace UnityEngine
             down.UnionWith(queuedDown);
             releaseNext.UnionWith(queuedDown);
             queuedDown.Clear();
-            mouseScrollDelta = queuedScroll;
-            queuedScroll = Vector2.zero;
         }
 
         internal static void Reset()
@@ -97,8 +94,6 @@ namespace UnityEngine
             down.Clear();
             up.Clear();
             axes.Clear();
-            queuedScroll = Vector2.zero;
-            mouseScrollDelta = Vector2.zero;
             mousePosition = Vector3.zero;
         }
     }

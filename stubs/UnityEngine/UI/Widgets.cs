@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.UI widgets (Graphic, Image, RawImage, Text, Selectable, Button,
 // Toggle, Slider, ScrollRect, InputField); the engine is not available here.
 // Widgets hold their state and fire their events; nothing is drawn.
-// Serialized state uses Unity's field names (m_IsOn, m_Value, ...) so prefab data can set it.
+// Serialized state keeps its field names (m_Color, m_Sprite, m_ContentType, ...) so prefab data can set it.
 // A clone never gets its original's runtime listeners, as in Unity; Button's and Toggle's events are serialized
 // fields, to carry their persistent calls (UnityEngine.Events; prefab form in Core/Assets.cs).
 using System;
