@@ -193,7 +193,7 @@ namespace UnityEngine.StandIn
                 {
                     var ls = src.tr.lossyScale;
                     var ps = parent.lossyScale;
-                    t.localScl = new Vector3(ps.x == 0 ? ls.x : ls.x / ps.x, ps.y == 0 ? ls.y : ls.y / ps.y, ps.z == 0 ? ls.z : ls.z / ps.z);
+                    t.localScale = new Vector3(ps.x == 0 ? ls.x : ls.x / ps.x, ps.y == 0 ? ls.y : ls.y / ps.y, ps.z == 0 ? ls.z : ls.z / ps.z);
                 }
             }
             if (toScene && root.activeInHierarchy)
@@ -213,9 +213,9 @@ namespace UnityEngine.StandIn
             {
                 Transform.SwapToRect(g);
             }
-            g.tr.localPos = src.tr.localPos;
+            g.tr.localPosition = src.tr.localPosition;
             g.tr.localRot = src.tr.localRot;
-            g.tr.localScl = src.tr.localScl;
+            g.tr.localScale = src.tr.localScale;
             map[src.tr] = g.tr;
             foreach (var c in src.components)
             {
@@ -605,7 +605,7 @@ namespace UnityEngine.StandIn
             }
             if (j["position"] is JArray p)
             {
-                g.tr.localPos = (Vector3)ReadVector(p, typeof(Vector3));
+                g.tr.localPosition = (Vector3)ReadVector(p, typeof(Vector3));
             }
             if (j["euler"] is JArray e)
             {
@@ -613,7 +613,7 @@ namespace UnityEngine.StandIn
             }
             if (j["scale"] is JArray s)
             {
-                g.tr.localScl = (Vector3)ReadVector(s, typeof(Vector3));
+                g.tr.localScale = (Vector3)ReadVector(s, typeof(Vector3));
             }
             foreach (var child in (j["children"] as JArray ?? new JArray()).OfType<JObject>())
             {

@@ -22,7 +22,7 @@ namespace UnityEngine
         private long _stamp;
         internal readonly List<Transform> children = new List<Transform>();
 
-        internal Vector3 localPos
+        public Vector3 localPosition
         {
             get => _lp;
             set
@@ -42,7 +42,7 @@ namespace UnityEngine
             }
         }
 
-        internal Vector3 localScl
+        public Vector3 localScale
         {
             get => _ls;
             set
@@ -76,22 +76,10 @@ namespace UnityEngine
         {
         }
 
-        public Vector3 localPosition
-        {
-            get => localPos;
-            set => localPos = value;
-        }
-
         public Quaternion localRotation
         {
             get => localRot;
             set => localRot = Quaternion.Normalize(value);
-        }
-
-        public Vector3 localScale
-        {
-            get => localScl;
-            set => localScl = value;
         }
 
         public Vector3 localEulerAngles
@@ -102,8 +90,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => parentTr is null ? localPos : parentTr.TransformPoint(localPos);
-            set => localPos = parentTr is null ? value : parentTr.InverseTransformPoint(value);
+            get => parentTr is null ? localPosition : parentTr.TransformPoint(localPosition);
+            set => localPosition = parentTr is null ? value : parentTr.InverseTransformPoint(value);
         }
 
         public Quaternion rotation
@@ -118,7 +106,7 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value);
         }
 
-        public Vector3 lossyScale => parentTr is null ? localScl : Vector3.Scale(parentTr.lossyScale, localScl);
+        public Vector3 lossyScale => parentTr is null ? localScale : Vector3.Scale(parentTr.lossyScale, localScale);
 
         public Vector3 forward
         {
@@ -232,11 +220,11 @@ namespace UnityEngine
                 if (p != null)
                 {
                     var ps = p.lossyScale;
-                    localScl = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+                    localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
                 }
                 else
                 {
-                    localScl = ws;
+                    localScale = ws;
                 }
             }
             Engine.ParentChanged(go, wasActive);
@@ -256,15 +244,15 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            var v = localPos + localRot * Vector3.Scale(localScl, p);
+            var v = localPosition + localRot * Vector3.Scale(localScale, p);
             return parentTr is null ? v : parentTr.TransformPoint(v);
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = parentTr is null ? p : parentTr.InverseTransformPoint(p);
-            v = Quaternion.Inverse(localRot) * (v - localPos);
-            return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
+            v = Quaternion.Inverse(localRot) * (v - localPosition);
+            return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
@@ -291,7 +279,7 @@ namespace UnityEngine
         internal static RectTransform SwapToRect(GameObject g)
         {
             var old = g.tr;
-            var rt = new RectTransform { localPos = old.localPos, localRot = old.localRot, localScl = old.localScl, parentTr = old.parentTr };
+            var rt = new RectTransform { localPosition = old.localPosition, localRot = old.localRot, localScale = old.localScale, parentTr = old.parentTr };
             rt.go = g;
             rt.children.AddRange(old.children);
             foreach (var c in rt.children)
@@ -346,11 +334,11 @@ namespace UnityEngine
 
         public Vector2 anchoredPosition
         {
-            get => (Vector2)localPos - AnchorReference;
+            get => (Vector2)localPosition - AnchorReference;
             set
             {
                 var v = value + AnchorReference;
-                localPos = new Vector3(v.x, v.y, localPos.z);
+                localPosition = new Vector3(v.x, v.y, localPosition.z);
             }
         }
     }
