@@ -71,6 +71,7 @@ namespace NorsaVio.Host
             }
             string Arg(int i) => words.Length > i ? words[i] : "";
             float Number(int i) => float.Parse(Arg(i), CultureInfo.InvariantCulture);
+            KeyCode Key() => (KeyCode)Enum.Parse(typeof(KeyCode), Arg(1), true);
             var name = line.Substring(words[0].Length).Trim();
             bool done = true;
             switch (words[0])
@@ -81,7 +82,11 @@ namespace NorsaVio.Host
                     words = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
                     done = Engine.PointerClick(Arg(1), new Vector2(Number(2), Number(3)));
                     break;
-                case "axis": Engine.SetAxis(Arg(1), Number(2)); break;
+                case "axis":
+                    // The value is the last word; the axis name, which may hold spaces, stands before it.
+                    var last = name.LastIndexOf(' ');
+                    Engine.SetAxis(name.Substring(0, last).Trim(), float.Parse(name.Substring(last + 1), CultureInfo.InvariantCulture));
+                    break;
                 case "add":
                     // As a developer drops a script on a new object of the open scene in the editor.
                     var type = typeof(AppConfig).Assembly.GetTypes().FirstOrDefault(t => typeof(MonoBehaviour).IsAssignableFrom(t) && (t.Name == name || t.FullName == name));
@@ -104,7 +109,10 @@ namespace NorsaVio.Host
                         Engine.Tap(camera.WorldToScreenPoint(new Vector3(Number(1), 0, Number(2))));
                     }
                     break;
-                case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), Arg(1), true)); break;
+                case "key": Engine.PressKey(Key()); break;
+                case "hold": Engine.HoldKey(Key()); break;
+                case "release": Engine.ReleaseKey(Key()); break;
+                case "scroll": Engine.Scroll(Number(1)); break;
                 case "wait":
                     var clock = Stopwatch.StartNew();
                     for (var frames = (int)(Number(1) / FrameTime); frames > 0 && !Engine.QuitWasRequested; frames--)
@@ -114,7 +122,7 @@ namespace NorsaVio.Host
                     break;
                 case "screen": Console.WriteLine(Engine.DumpScreen()); break;
                 case "quit": Application.Quit(); break;
-                default: Console.WriteLine("commands: click|press NAME, type|toggle|slider|dropdown|axis NAME VALUE, clickat NAME X Y, add COMPONENT, tap X Y, tapworld X Z, key NAME, wait SECONDS, screen, quit"); break;
+                default: Console.WriteLine("commands: click|press NAME, type|toggle|slider|dropdown|axis NAME VALUE, clickat NAME X Y, add COMPONENT, tap X Y, tapworld X Z, key|hold|release NAME, scroll DELTA, wait SECONDS, screen, quit"); break;
             }
             if (!done)
             {

@@ -23,7 +23,7 @@ namespace NorsaVio.Host
 {
     public static class Scenes
     {
-        private static readonly Type[] SceneObjects = { typeof(TimeOfWorld), typeof(SkyVisualizator), typeof(GraphicsQuality) };
+        private static readonly Type[] SceneObjects = { typeof(TimeOfWorld), typeof(SkyVisualizator), typeof(GraphicsQuality), typeof(DetailingObject) };
 
         public static SceneContext Context { get; private set; }
 

@@ -74,6 +74,18 @@ namespace UnityEngine.StandIn
         }
 
         public static void PressKey(KeyCode key) => Input.queuedDown.Add(key);
+
+        // A key or mouse button goes down now and stays held across frames until released.
+        public static void HoldKey(KeyCode key)
+        {
+            Input.queuedDown.Add(key);
+            Input.held.Add(key);
+        }
+
+        public static void ReleaseKey(KeyCode key) => Input.held.Remove(key);
+
+        // A wheel turn, read as Input.mouseScrollDelta in the next frame only.
+        public static void Scroll(float delta) => Input.queuedScroll = new Vector2(0, delta);
         public static void Tap(Vector2 screenPoint)
         {
             Input.mousePosition = screenPoint;

@@ -111,7 +111,9 @@ namespace NorsaVio.Tests
             game.TapWorld(40, 40);
             game.Until(() => !game.Shows("Village of Oaks"), "the notice hidden after walking away");
 
-            var bush = castle.GetComponentInChildren<DetailingObject>(true).gameObject;
+            // The scene's bush starts hidden while high poly was never set.
+            var bush = Engine.SceneRoots().Single(r => r.name == "GameScene").GetComponentInChildren<DetailingObject>(true).gameObject;
+            Assert.False(bush.activeSelf);
             Assert.True(Engine.Click("SettingsButton"));
             Assert.True(Engine.SetToggle("HighPolyToggle", true) && bush.activeSelf);
             Assert.True(Engine.SetToggle("HighPolyToggle", false));
@@ -198,8 +200,12 @@ namespace NorsaVio.Tests
             try
             {
                 await game.DisposeAsync();
-                await using var next = await Game.StartAsync();
+                await using var next = await Game.StartAsync(Game.With("{\"match\":{\"a\":\"auth\"},\"send\":[{\"a\":\"auth\",\"uid\":\"1\",\"info\":{\"sex\":\"m\",\"acclvl\":8,\"rc\":1},\"walk\":[\"60\",\"10\"],\"pos\":[\"3\",\"-50\",\"0\",\"390\"]}]}"));
                 Assert.Equal(mountains.Length, next.Resolve<MountainsProvider>().Mountains.Length);
+                // On map 3 every generated mountain within 80 of the player is placed, whatever its subtype.
+                next.EnterWorld();
+                var near = mountains.Count(m => Vector3.Distance(new Vector3(m[2], 0, m[3]), new Vector3(-50, 0, 390)) < 80);
+                next.Until(() => Engine.SceneRoots().Count(r => r.GetComponent<NorsaVio.Environment.Map.Object.Decoration.Mountain.Mountain>()) == near, "the mountains round the player");
             }
             finally
             {

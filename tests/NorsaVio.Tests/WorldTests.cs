@@ -101,6 +101,53 @@ namespace NorsaVio.Tests
         }
 
         [Fact]
+        public async Task Camera_TurnsRoundThePlayerWhileTheRightButtonIsHeld_PitchStopsAtItsLimit_WheelZoomsWithinItsLimits()
+        {
+            await using var game = await Game.StartAsync();
+            game.EnterWorld();
+            Assert.True(Engine.Click("MinimapButton"));
+            game.Wait(0.1f);
+            TeleportTo("40", "42");
+            game.Wait(0.5f);
+            Assert.True(Engine.Click("MapPanel(Clone)/CloseButton"));
+            game.Wait(1.5f);
+            Assert.Equal(new Vector3(40, 0, 42), Hero);
+            // Ten units south is behind the camera, which looks north.
+            var moves = Moves(game);
+            game.TapWorld(40, 32);
+            game.Wait(0.2f);
+            Assert.Equal(moves, Moves(game));
+
+            var camera = Camera.main.transform;
+            Assert.True(Host.Program.Run("hold Mouse1") && Host.Program.Run("axis Mouse X 1"));
+            game.Wait(2);
+            Assert.True(Host.Program.Run("release Mouse1"));
+            game.Wait(0.5f);
+            Assert.True(camera.forward.z < 0 && Mathf.Abs(camera.forward.x) < 0.1f, camera.forward.ToString());
+            game.TapWorld(40, 32);
+            game.Until(() => Moves(game) == moves + 1, "the walk south");
+            var target = JObject.Parse(game.Server.Requests.Last(r => r.Contains("\"type\":\"upd\"")))["msg"]["target"];
+            Assert.InRange(Vector3.Distance(new Vector3((float)target[0], 0, (float)target[2]), new Vector3(40, 0, 32)), 0, 0.01f);
+
+            Assert.True(Host.Program.Run("hold Mouse1") && Host.Program.Run("axis Mouse X 0") && Host.Program.Run("axis Mouse Y 1"));
+            game.Wait(1);
+            Assert.InRange(System.Math.Asin(-camera.forward.y) * Mathf.Rad2Deg, 67, 70);
+
+            // The settings panel starts the zoom at the middle of 2..10; the wheel turns only in gameplay.
+            Assert.True(Host.Program.Run("scroll -1"));
+            game.Wait(0.2f);
+            Assert.True(Engine.Click("SettingsButton") && game.Shows("CurrentZoomLable: 5.67"));
+            Assert.True(Engine.Click("CloseButton"));
+            for (var i = 0; i < 15; i++)
+            {
+                Assert.True(Host.Program.Run("scroll 1"));
+                game.Wait(0.1f);
+            }
+            Assert.True(Engine.Click("SettingsButton"));
+            Assert.True(game.Shows("CurrentZoomLable: 10.00"));
+        }
+
+        [Fact]
         public async Task Walking_TapWalksThere_RunSwitchSendsTheMode_AndTheRunLimitForcesAWalk()
         {
             await using var game = await Game.StartAsync(Game.With(Player(run: 1)));

@@ -62,16 +62,18 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> releaseNext = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        internal static Vector2 queuedScroll;
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; }
-        public static Vector2 mouseScrollDelta => Vector2.zero;
+        public static Vector2 mouseScrollDelta { get; private set; }
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
 
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
+        public static bool GetKey(KeyCode key) => down.Contains(key) || held.Contains(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
@@ -85,6 +87,8 @@ namespace UnityEngine
             down.UnionWith(queuedDown);
             releaseNext.UnionWith(queuedDown);
             queuedDown.Clear();
+            mouseScrollDelta = queuedScroll;
+            queuedScroll = Vector2.zero;
         }
 
         internal static void Reset()
@@ -93,6 +97,8 @@ namespace UnityEngine
             releaseNext.Clear();
             down.Clear();
             up.Clear();
+            held.Clear();
+            queuedScroll = mouseScrollDelta = Vector2.zero;
             axes.Clear();
             mousePosition = Vector3.zero;
         }
