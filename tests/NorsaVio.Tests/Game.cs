@@ -117,6 +117,20 @@ namespace NorsaVio.Tests
         public void TapWorld(float x, float z) => Engine.Tap(UnityEngine.Camera.main.WorldToScreenPoint(new UnityEngine.Vector3(x, 0, z)));
 
         /// <summary>
+        /// The staff teleport of the map panel, then the map closed.
+        /// </summary>
+        public void TeleportTo(float x, float z)
+        {
+            Assert.True(Engine.Click("MinimapButton"));
+            Wait(0.1f);
+            Assert.True(Engine.Type("TeleportX", x.ToString()) && Engine.Type("TeleportY", z.ToString()));
+            Assert.True(Engine.Click("TeleportToButton"));
+            Wait(0.5f);
+            Assert.True(Engine.Click("MapPanel(Clone)/CloseButton"));
+            Wait(0.1f);
+        }
+
+        /// <summary>
         /// A message that the server pushes to every connected client.
         /// </summary>
         public void Push(string json) => Server.PushAsync(json).GetAwaiter().GetResult();

@@ -29,15 +29,15 @@ namespace NorsaVio.Tests
             // looks north, so a step south is short). Near the castle only map 0 shows the landmarks; the castle has its map tab.
             foreach (var (from, to, name, at) in new[] { (new Vector3(60, 0, -2478.5f), new Vector3(60, 0, -2480.5f), "South", new Vector3(60, 0, 2450)), (new Vector3(2475, 0, -60), new Vector3(2485, 0, -50), "Southeast", new Vector3(-2450, 0, -55)), (new Vector3(2470, 0, 2475), new Vector3(2470, 0, 2485), "East", new Vector3(2470, 0, -2450)), (new Vector3(-2475, 0, 200), new Vector3(-2485, 0, 210), "Center", new Vector3(2450, 0, 205)) })
             {
-                TeleportTo(game, from.x, from.z);
+                game.TeleportTo(from.x, from.z);
                 Assert.Equal(name == "East", Objects<Mountain>().Any(m => Vector3.Distance(m.transform.position, player.Position) < 80));
                 game.TapWorld(to.x, to.z);
                 game.Until(() => game.Shows("CompassLabel: " + name), name);
                 Assert.True(Vector3.Distance(RaycastHelper.GetTopTile(player.Position).transform.position, at) < 5, name);
-                TeleportTo(game, 0, 20);
+                game.TeleportTo(0, 20);
                 Assert.All(landmarks, l => Assert.Equal(name == "Center", l.activeSelf));
             }
-            TeleportTo(game, -40, -20);
+            game.TeleportTo(-40, -20);
             Assert.Equal("map_castle", picture.texture.name);
             Open("MinimapButton", game);
             Assert.Equal(picture.rectTransform.rect.size / 2, game.Resolve<MapPanel>().Arrow.anchoredPosition);
@@ -226,7 +226,7 @@ namespace NorsaVio.Tests
             Assert.False(game.Shows("Exit?"));
             Assert.True(game.Shows("[LogsButton]"));
 
-            TeleportTo(game, -40, -2);
+            game.TeleportTo(-40, -2);
             game.Wait(1);
             game.TapWorld(-40, -8);
             game.Wait(0.1f);
@@ -261,19 +261,6 @@ namespace NorsaVio.Tests
         private static void Open(string button, Game game)
         {
             Assert.True(Engine.Click(button));
-            game.Wait(0.1f);
-        }
-
-        /// <summary>
-        /// The staff teleport of the map panel, then the map closed.
-        /// </summary>
-        private static void TeleportTo(Game game, float x, float z)
-        {
-            Open("MinimapButton", game);
-            Assert.True(Engine.Type("TeleportX", x.ToString()) && Engine.Type("TeleportY", z.ToString()));
-            Assert.True(Engine.Click("TeleportToButton"));
-            game.Wait(0.5f);
-            Assert.True(Engine.Click("MapPanel(Clone)/CloseButton"));
             game.Wait(0.1f);
         }
 

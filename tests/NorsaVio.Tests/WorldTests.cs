@@ -105,12 +105,8 @@ namespace NorsaVio.Tests
         {
             await using var game = await Game.StartAsync();
             game.EnterWorld();
-            Assert.True(Engine.Click("MinimapButton"));
-            game.Wait(0.1f);
-            TeleportTo("40", "42");
-            game.Wait(0.5f);
-            Assert.True(Engine.Click("MapPanel(Clone)/CloseButton"));
-            game.Wait(1.5f);
+            game.TeleportTo(40, 42);
+            game.Wait(1.4f);
             Assert.Equal(new Vector3(40, 0, 42), Hero);
             // Ten units south is behind the camera, which looks north.
             var moves = Moves(game);
