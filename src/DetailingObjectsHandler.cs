@@ -10,10 +10,12 @@ public static class DetailingObjectsHandler
     }
 
     /// <summary>
-    /// Shows or hides every registered object. The list is static, so it is shared across scenes.
+    /// Shows or hides every registered object. The list is static, so it is shared across scenes;
+    /// objects destroyed with an earlier scene are dropped from it first.
     /// </summary>
     public static void UpdateDetailingObjects(bool value)
     {
+        _objects.RemoveAll(detailingObject => detailingObject == null);
         foreach (var detailingObject in _objects)
         {
             detailingObject.gameObject.SetActive(value);

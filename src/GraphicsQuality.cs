@@ -68,7 +68,7 @@ public class GraphicsQuality : MonoBehaviour
     {
         if (PlayerPrefs.GetInt("hightQbjectsQuality") > 0)
         {
-            QualitySettings.lodBias = 0.25f;
+            QualitySettings.lodBias = 2f;
         }
         else
         {

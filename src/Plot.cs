@@ -8,7 +8,10 @@ public class Plot : MonoBehaviour
     {
         // Random.Range with ints excludes the upper bound, so the result is always a valid index.
         var random = Random.Range(0, _houses.Length);
-        _houses[8].SetActive(false);
+        foreach (var house in _houses)
+        {
+            house.SetActive(false);
+        }
         _houses[random].SetActive(true);
         _houses[random].GetComponent<PrivateHouse>().Active();
     }

@@ -13,6 +13,7 @@ public class ScreenResolutionSwitcher : MonoBehaviour
     private Resolution[] _resolutions;
     private List<string> _listResolutions;
     private bool _isFullScreen;
+    private int _shownValue;
     
 
     /// <summary>
@@ -77,8 +78,10 @@ public class ScreenResolutionSwitcher : MonoBehaviour
     private void UpdateCurrentValues()
     {
         var currentResolutionStr = string.Concat(Screen.width, "x", Screen.height);
-        // IndexOf gives -1 when the current window size is not one of the listed modes.
+        // IndexOf gives -1 when the current window size is not one of the listed modes; the
+        // dropdown then shows its first option, which Apply does not take for a choice.
         _dropdown.value = _listResolutions.IndexOf(currentResolutionStr);
+        _shownValue = _dropdown.value;
 
         _toggle.isOn = _isFullScreen;
     }
@@ -108,8 +111,11 @@ public class ScreenResolutionSwitcher : MonoBehaviour
     public void Apply()
     {
         // The dropdown index maps straight into _resolutions because the options were added in the
-        // same order.
-        var resolution = _resolutions[_dropdown.value];
+        // same order. The window keeps its size until another option than the shown one is picked.
+        var resolution = _dropdown.value != _shownValue
+            ? _resolutions[_dropdown.value]
+            : new Resolution { width = Screen.width, height = Screen.height };
+        _shownValue = _dropdown.value;
         Screen.SetResolution(resolution.width, resolution.height, _isFullScreen);
     }
 }

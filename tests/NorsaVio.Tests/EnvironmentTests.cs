@@ -52,10 +52,11 @@ namespace NorsaVio.Tests
             var lamp = game.Resolve<CastlePreparation>().Castle.GetComponentInChildren<LampLight>().GetComponentInChildren<Light>();
             Assert.True(Engine.Click("SettingsButton"));
             Assert.True(Engine.SetToggle("DynamicSkyToggle", true));
-            var clouds = Engine.Find("Clouds").transform;
-            var turned = clouds.rotation;
+            var (clouds, stars) = (Engine.Find("Clouds").transform, Engine.Find("Stars").transform);
+            var turned = (clouds.rotation, stars.rotation);
             game.Wait(1);
-            Assert.Equal(0.05f * Mathf.Rad2Deg, Quaternion.Angle(turned, clouds.rotation), 1);
+            Assert.Equal(0.05f * Mathf.Rad2Deg, Quaternion.Angle(turned.Item1, clouds.rotation), 1);
+            Assert.Equal(0.02f * Mathf.Rad2Deg, Quaternion.Angle(turned.Item2, stars.rotation), 1);
 
             Assert.True(Engine.Type("TimeInput", "2024-06-21 12:00"));
             game.Wait(0.1f);
@@ -65,6 +66,14 @@ namespace NorsaVio.Tests
             game.Wait(0.1f);
             Assert.Equal(moon, RenderSettings.sun);
             Assert.Equal(2, lamp.intensity, 2);
+
+            // The clock keeps up with the frames' time, in the evening too.
+            var progress = 0f;
+            game.Resolve<NorsaVio.Environment.Weather.TimeDay.TimeOfWorld>().TimeChanged += (p, _) => progress = p;
+            Assert.True(Engine.Type("TimeInput", "2024-06-21 18:00"));
+            var start = Time.time;
+            game.Wait(10);
+            Assert.InRange(progress * 86400 - 18 * 3600, Time.time - start - 0.1f, Time.time - start + 0.1f);
         }
 
         [Fact]
@@ -73,16 +82,20 @@ namespace NorsaVio.Tests
             await using var game = await Game.StartAsync();
             PlayerPrefs.SetString("wheatherDate", DateTime.Now.ToString());
             PlayerPrefs.SetFloat("rainStartTime", 0);
-            PlayerPrefs.SetFloat("rainEndTime", 1);
+            PlayerPrefs.SetFloat("rainEndTime", 0.999f);
             var rain = game.Resolve<WeatherManager>().transform.Find("rainEffect").GetComponent<ParticleSystem>();
             game.Wait(0.1f);
             game.Until(() => rain.emission.rateOverTimeMultiplier > 0, "the rain");
             game.Wait(1);
             Assert.True(rain.emission.rateOverTimeMultiplier > 600, "rain falls " + rain.emission.rateOverTimeMultiplier);
-            Assert.Equal((0f, 1f), (PlayerPrefs.GetFloat("rainStartTime"), PlayerPrefs.GetFloat("rainEndTime")));
+            Assert.Equal((0f, 0.999f), (PlayerPrefs.GetFloat("rainStartTime"), PlayerPrefs.GetFloat("rainEndTime")));
 
             game.EnterWorld();
             Assert.True(Engine.Click("SettingsButton"));
+            // Past the window's end the rain fades out over a minute.
+            Assert.True(Engine.Type("TimeInput", "23:59"));
+            game.Wait(61);
+            Assert.Equal(0, rain.emission.rateOverTimeMultiplier);
             var tomorrow = DateTime.Today.AddDays(1);
             Assert.True(Engine.Type("TimeInput", tomorrow.ToString("yyyy-MM-dd") + " 10:00"));
             game.Wait(0.1f);
@@ -91,6 +104,9 @@ namespace NorsaVio.Tests
             Assert.True(window.Item2 == 0 || Math.Abs(window.Item2 - window.Item1 - 0.125f) < 1e-4, window.ToString());
             game.Wait(1);
             Assert.Equal(window, (PlayerPrefs.GetFloat("rainStartTime"), PlayerPrefs.GetFloat("rainEndTime")));
+            // About one day in twenty rains (rainProbability 5).
+            var rainy = Enumerable.Range(2, 40).Count(d => Engine.Type("TimeInput", tomorrow.AddDays(d).ToString("yyyy-MM-dd") + " 10:00") && PlayerPrefs.GetFloat("rainEndTime") > 0);
+            Assert.InRange(rainy, 0, 8);
         }
 
         [Fact]
@@ -103,6 +119,10 @@ namespace NorsaVio.Tests
             var shown = castle.GetComponentsInChildren<PrivateHouse>(true).Where(h => h.gameObject.activeSelf).ToArray();
             Assert.Single(shown);
             Assert.True(shown[0].transform.Find("Fence").gameObject.activeSelf);
+            // A plot of two houses, both shown in its data, keeps one of them.
+            var plot = UnityEngine.Object.Instantiate(Engine.PrefabFromJson("{'name':'Plot','components':[{'type':'Plot','fields':{'_houses':[{'ref':'A'},{'ref':'B'}]}}],'children':[{'name':'A','components':[{'type':'PrivateHouse'}]},{'name':'B','components':[{'type':'PrivateHouse'}]}]}".Replace('\'', '"')));
+            game.Wait(0.1f);
+            Assert.Single(plot.GetComponentsInChildren<PrivateHouse>());
             var kept = castle.GetComponentInChildren<Spawn>().transform.localPosition;
             Assert.InRange(new Vector2(kept.x, kept.z).magnitude, 1e-4f, 3);
             game.Wait(1.5f);
@@ -206,6 +226,14 @@ namespace NorsaVio.Tests
                 next.EnterWorld();
                 var near = mountains.Count(m => Vector3.Distance(new Vector3(m[2], 0, m[3]), new Vector3(-50, 0, 390)) < 80);
                 next.Until(() => Engine.SceneRoots().Count(r => r.GetComponent<NorsaVio.Environment.Map.Object.Decoration.Mountain.Mountain>()) == near, "the mountains round the player");
+
+                // Without the mushrooms file nothing is loaded, and the items file is left as it was.
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(dir).FullName, "items_0.json"), "[]");
+                Assert.True(Host.Program.Run("add UpdateMapObjects"));
+                next.Wait(0.1f);
+                Engine.EndScenes();
+                Assert.Equal("[]", File.ReadAllText(Path.Combine(dir, "items_0.json")));
+                Directory.Delete(Path.Combine(Application.dataPath, "Content"), true);
             }
             finally
             {

@@ -96,7 +96,7 @@ namespace NorsaVio.Tests
             Assert.False(game.Sent("\"coll\""));
 
             // The id of the item at (37, 47) as another client's process sends it.
-            game.Push(J("{'cmd':'msg','fid':'2','type':'coll','msg':{'itemid':1573863}}"));
+            game.Push(J("{'cmd':'msg','fid':'2','type':'coll','msg':{'itemid':48796442}}"));
             game.Until(() => !At<Mushroom>(37, 47), "the mushroom gone");
             Assert.NotNull(At<Herb>(40, 43));
         }

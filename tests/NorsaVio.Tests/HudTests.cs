@@ -36,6 +36,8 @@ namespace NorsaVio.Tests
                 Assert.True(Vector3.Distance(RaycastHelper.GetTopTile(player.Position).transform.position, at) < 5, name);
                 game.TeleportTo(0, 20);
                 Assert.All(landmarks, l => Assert.Equal(name == "Center", l.activeSelf));
+                // The castle's tiles are map 0's only: no other map keeps them from an earlier one.
+                Assert.Equal(name == "Center", Objects<Tile>().Any(t => t.TileType == TileType.Castle));
             }
             game.TeleportTo(-40, -20);
             Assert.Equal("map_castle", picture.texture.name);
@@ -142,7 +144,7 @@ namespace NorsaVio.Tests
                 Assert.True(game.Shows("[ ] ShadowsToggle"));
                 Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
                 Assert.True(Engine.SetToggle("ShadowsToggle", true) && Engine.SetToggle("HighQualityObjectsToggle", true));
-                Assert.Equal((ShadowQuality.All, 0.25f), (QualitySettings.shadows, QualitySettings.lodBias));
+                Assert.Equal((ShadowQuality.All, 2f), (QualitySettings.shadows, QualitySettings.lodBias));
                 Assert.Equal((1, 1), (PlayerPrefs.GetInt("detailingShadows"), PlayerPrefs.GetInt("hightQbjectsQuality")));
                 Assert.True(Engine.SetToggle("HighQualityObjectsToggle", false));
                 Assert.Equal(1f, QualitySettings.lodBias);
@@ -174,6 +176,27 @@ namespace NorsaVio.Tests
             Assert.Equal((1920, true), (Screen.width, Screen.fullScreen));
             Assert.True(Engine.Click("Apply"));
             Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
+
+            // A window size that is not listed, or a display with no 60 Hz mode: Apply keeps the size.
+            Screen.SetResolution(1366, 768, false);
+            Open("SettingsPanel(Clone)/CloseButton", game);
+            Open("SettingsButton", game);
+            Assert.True(Engine.SetToggle("FullScreen", true) && Engine.Click("Apply"));
+            Assert.Equal((1366, 768, true), (Screen.width, Screen.height, Screen.fullScreen));
+            await game.DisposeAsync();
+            System.Environment.SetEnvironmentVariable("NORSAVIO_DISPLAY_HZ", "75");
+            try
+            {
+                await using var other = await Game.StartAsync();
+                other.EnterWorld();
+                Open("SettingsButton", other);
+                Assert.True(Engine.SetToggle("FullScreen", false) && Engine.Click("Apply"));
+                Assert.Equal((1920, 1080, false), (Screen.width, Screen.height, Screen.fullScreen));
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("NORSAVIO_DISPLAY_HZ", null);
+            }
         }
 
         [Fact]

@@ -38,6 +38,8 @@ namespace NorsaVio.Tests
             Assert.True(game.Sent("{\"a\":\"cast\",\"town\":\"2\",\"cid\":\"102\"}"));
             game.EnterWorld();
             Assert.Equal(2, game.Server.Requests.Count(r => r.Contains("\"a\":\"auth\"")));
+            // High poly never set: the rebuilt scene hides its own detailing bush too, past the first scene's destroyed one.
+            Assert.False(Engine.SceneRoots().Single(r => r.name == "GameScene").GetComponentInChildren<DetailingObject>(true).gameObject.activeSelf);
         }
 
         [Fact]

@@ -86,18 +86,19 @@ namespace NorsaVio.Tests
             game.Until(() => Spawned().Length == 5, "the five items");
             Assert.Equal(new[] { "Chest (46.00, 0.00, 50.00)", "Herb (34.00, 0.00, 34.00)", "Mushroom (40.00, 0.00, 48.00)", "Stone (32.00, 0.00, 45.00)", "Tree (42.00, 0.00, 44.00)" },
                 Spawned().Select(p => $"{p.GetType().Name} {p.transform.position}").OrderBy(s => s));
-            game.Push("{\"cmd\":\"spawn\",\"items\":[{\"x\":56,\"y\":50,\"type\":\"w2\"}]}");
-            game.Until(() => Spawned().Any(p => p.transform.position == new Vector3(56, 0, 50)), "the pushed tree");
+            // The last two are told apart though their coordinates run together to the same text.
+            game.Push("{\"cmd\":\"spawn\",\"items\":[{\"x\":56,\"y\":50,\"type\":\"w2\"},{\"x\":50.5,\"y\":30,\"type\":\"w1\"},{\"x\":50.53,\"y\":0,\"type\":\"w1\"}]}");
+            game.Until(() => Spawned().Length == 8, "the pushed trees");
 
             Assert.True(Engine.Click("MinimapButton"));
             game.Wait(0.1f);
             TeleportTo("125", "125");
             game.Until(() => Spawned().Length == 0, "the items back in their pools");
-            Assert.Equal(6, Spawned(true).Length);
+            Assert.Equal(8, Spawned(true).Length);
             // Back again: the map reply's five come out of the pools, no new object is made.
             TeleportTo("40", "40");
             game.Until(() => Spawned().Length == 5, "the items from their pools");
-            Assert.Equal(6, Spawned(true).Length);
+            Assert.Equal(8, Spawned(true).Length);
         }
 
         [Fact]

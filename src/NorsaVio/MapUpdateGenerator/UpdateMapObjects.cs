@@ -97,11 +97,14 @@ namespace NorsaVio.MapUpdateGenerator
 
         /// <summary>
         /// Saving on destroy persists every deletion made during the session back into the same
-        /// files it loaded from.
+        /// files it loaded from. Files are written only when both were loaded.
         /// </summary>
         private void OnDestroy()
         {
-            SaveJson();
+            if (_objects != null && _mushrooms != null)
+            {
+                SaveJson();
+            }
         }
 
         private void SaveJson()

@@ -200,7 +200,8 @@ namespace UnityEngine
     {
         internal GameObject go;
 
-        public GameObject gameObject => go;
+        // As in Unity, a destroyed component's game object can't be reached.
+        public GameObject gameObject => destroyed ? throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.") : go;
         public Transform transform => go?.tr;
 
         internal override string GetName() => go?.name ?? base.GetName();

@@ -125,11 +125,14 @@ namespace UnityEngine
         public static bool fullScreen { get; set; } = true;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
+        // NORSAVIO_DISPLAY_HZ sets the refresh rate of the first three modes (default 60).
+        private static int Hz => Environment.GetEnvironmentVariable("NORSAVIO_DISPLAY_HZ") is { Length: > 0 } v ? int.Parse(v) : 60;
+
         public static Resolution[] resolutions => new[]
         {
-            new Resolution { width = 1280, height = 720, refreshRate = 60 },
-            new Resolution { width = 1600, height = 900, refreshRate = 60 },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 1280, height = 720, refreshRate = Hz },
+            new Resolution { width = 1600, height = 900, refreshRate = Hz },
+            new Resolution { width = 1920, height = 1080, refreshRate = Hz },
             new Resolution { width = 2560, height = 1440, refreshRate = 144 },
         };
 
@@ -187,6 +190,13 @@ namespace UnityEngine
     public static class DynamicGI
     {
         public static void UpdateEnvironment()
+        {
+        }
+    }
+
+    public class MissingReferenceException : SystemException
+    {
+        public MissingReferenceException(string message) : base(message)
         {
         }
     }

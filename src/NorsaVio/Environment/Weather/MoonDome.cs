@@ -24,13 +24,11 @@ namespace NorsaVio.Environment.Weather
             if (currentDay != day && state > 0.3f)
             {
                 currentDay = day;
-                // Integer division. With 30 days and 8 stages, a stage lasts 3 days and days up to
-                // 29 map to stages 0 through 9. Stage 8 and above fail the bounds check and keep
-                // the old texture. With more stages than days, this is zero and the next division
-                // throws.
-                int frameDayLength = mounthLength / specularStages.Count;
+                // With 30 days and 8 stages, a stage lasts 3.75 days, and days 1 to 30 map to
+                // stages 0 through 7.
+                float frameDayLength = (float)mounthLength / specularStages.Count;
 
-                int stageNum = day / frameDayLength;
+                int stageNum = (int)((day - 1) / frameDayLength);
                 
                 if (specularStages.Count > stageNum)
                 {

@@ -36,6 +36,7 @@ namespace NorsaVio.Environment.Weather
         
         private bool isDayWeatherSet;
         private bool isRainStarted;
+        private bool isRainStopped;
         private float start;
         private float end;
         private DateTime wheatherDate = new DateTime(2000, 1, 1);
@@ -175,8 +176,9 @@ namespace NorsaVio.Environment.Weather
                     wheatherDate = date;
                     PlayerPrefs.SetString("wheatherDate", wheatherDate.ToString());
                     
-                    // Random.Range with ints excludes 100, so this rolls 1 to 99.
-                    if (UnityEngine.Random.Range(1, 100) >= rainProbability)
+                    // Random.Range with ints excludes 100, so this rolls 1 to 99, and rain comes
+                    // with a roll up to rainProbability.
+                    if (UnityEngine.Random.Range(1, 100) <= rainProbability)
                     {
                         start = UnityEngine.Random.Range(0f, (1f - (maxRainDuration / 24f)));
                         end = start + (maxRainDuration / 24f);
@@ -213,9 +215,9 @@ namespace NorsaVio.Environment.Weather
                 wheatherDate = date;
                 PlayerPrefs.SetString("wheatherDate", wheatherDate.ToString());
                 isRainStarted = false;
+                isRainStopped = false;
 
-
-                if (UnityEngine.Random.Range(1, 100) >= rainProbability)
+                if (UnityEngine.Random.Range(1, 100) <= rainProbability)
                 {
                     start = UnityEngine.Random.Range(0f, (1f - (maxRainDuration / 24f)));
                     end = start + (maxRainDuration / 24f);
@@ -240,6 +242,13 @@ namespace NorsaVio.Environment.Weather
                     SetWeather(Weather.Rain, 60f);
                 }
                 isRainStarted = true;
+            }
+
+            // Once the day progress passes the end, the weather turns back to sunny.
+            if (!isRainStopped && dayProgress > end)
+            {
+                SetWeather(Weather.Sunny, 60f);
+                isRainStopped = true;
             }
         }
     }

@@ -93,6 +93,8 @@ namespace NorsaVio.Environment.Map.Provider
             // The data begins with two Int16 chunk counts, followed by chunk records.
             _transformation.ChunkCountX = reader.ReadInt16();
             _transformation.ChunkCountZ = reader.ReadInt16();
+            // The previous map's tile data is cleared, so slots this map lacks don't keep it.
+            Array.Clear(_tilesData, 0, _tilesData.Length);
             Parser.ParseTiles(_tilesData, stream, reader);
             _tilesDataUpdate = Array.Empty<MapUpdateGenerator.TileData>();
         }

@@ -27,13 +27,18 @@ namespace NorsaVio.Environment.Weather.TimeDay
         private const float MinutesInHour = 60.0f;
 
         /// <summary>
-        /// The clock steps every 0.02 s, so each step adds 0.02 / 86400 of a day.
+        /// The clock steps at most every 0.02 s, and each step adds the seconds since the last one
+        /// over 86400.
         /// </summary>
         private const float TimeUpdateFrequency = 0.02f;
 
         private Light _light;
 
-        private float dayProgress;
+        /// <summary>
+        /// A double: near 1, a float would round off a large part of each step's few millionths of
+        /// a day.
+        /// </summary>
+        private double dayProgress;
 
         private DateTime date;
 
@@ -78,7 +83,7 @@ namespace NorsaVio.Environment.Weather.TimeDay
                           SecondsInDay;
             _loadSuccess = true;
             _lightChangeTime = Time.time + TimeUpdateFrequency;
-            TimeChanged?.Invoke(dayProgress, date);
+            TimeChanged?.Invoke((float)dayProgress, date);
         }
 
         private void Update()
@@ -95,8 +100,10 @@ namespace NorsaVio.Environment.Weather.TimeDay
                 return;
             }
 
+            // Adds the time passed since the last step, which a frame can make longer than
+            // TimeUpdateFrequency.
+            dayProgress += (Time.time - _lightChangeTime + TimeUpdateFrequency) / SecondsInDay;
             _lightChangeTime = Time.time + TimeUpdateFrequency;
-            dayProgress += TimeUpdateFrequency / SecondsInDay;
 
             // At the wrap, dayProgress is reset to 0 and the overshoot is dropped, and the date
             // moves forward one day.
@@ -106,7 +113,7 @@ namespace NorsaVio.Environment.Weather.TimeDay
                 date += TimeSpan.FromDays(1);
             }
 
-            TimeChanged?.Invoke(dayProgress, date);
+            TimeChanged?.Invoke((float)dayProgress, date);
         }
 
         /// <summary>
@@ -116,7 +123,7 @@ namespace NorsaVio.Environment.Weather.TimeDay
         {
             this.date = date;
             dayProgress = (date.Hour * SecondsInHour + date.Minute * MinutesInHour) / SecondsInDay;
-            TimeChanged?.Invoke(dayProgress, date);
+            TimeChanged?.Invoke((float)dayProgress, date);
         }
     }
 }

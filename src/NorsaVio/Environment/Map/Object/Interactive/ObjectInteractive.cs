@@ -10,10 +10,10 @@ namespace NorsaVio.Environment.Map.Object.Interactive
     {
         public static int GetId(float x, float y)
         {
-            // The id comes from the text of the two numbers joined together. Different pairs can
-            // yield the same text, for example (1, 23) and (12, 3).
+            // The id comes from the text of the two numbers with a separator between them, so
+            // pairs such as (1, 23) and (12, 3) give different texts.
             // The hash is computed here, as string.GetHashCode differs between processes.
-            var res = string.Format("{0}{1}", x, y);
+            var res = string.Format("{0};{1}", x, y);
             var hash = 0;
             foreach (var c in res)
             {

@@ -1,5 +1,5 @@
 using NorsaVio.Gameplay;
-using Boo.Lang;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace NorsaVio.Environment.Map.Object.Interactive.Tree
@@ -89,9 +89,9 @@ namespace NorsaVio.Environment.Map.Object.Interactive.Tree
                 var lods = new LOD[lodCount];
                 for (var i = 0; i < lodCount; i++)
                 {
-                    // Every LOD gets the same transition height, 1 / count, so with two LODs both
-                    // are set to 0.5.
-                    lods[i] = new LOD(1f / lodCount, new[] { inactiveLODs[i] });
+                    // Each LOD spans an equal share of the screen height, so with two LODs the
+                    // first gives way at 0.5 and the last stays down to 0.
+                    lods[i] = new LOD((lodCount - 1f - i) / lodCount, new[] { inactiveLODs[i] });
                 }
 
                 inactiveLODGroup.SetLODs(lods);
@@ -101,7 +101,7 @@ namespace NorsaVio.Environment.Map.Object.Interactive.Tree
                 lods = new LOD[lodCount];
                 for (var i = 0; i < lodCount; i++)
                 {
-                    lods[i] = new LOD(1f / lodCount, new[] { activeLODs[i] });
+                    lods[i] = new LOD((lodCount - 1f - i) / lodCount, new[] { activeLODs[i] });
                 }
 
                 activeLODGroup.SetLODs(lods);
@@ -113,7 +113,7 @@ namespace NorsaVio.Environment.Map.Object.Interactive.Tree
                 var lods = new LOD[lodCount];
                 for (var i = 0; i < lodCount; i++)
                 {
-                    lods[i] = new LOD(1f / lodCount, new[] { inactiveLODs[i] });
+                    lods[i] = new LOD((lodCount - 1f - i) / lodCount, new[] { inactiveLODs[i] });
                 }
 
                 inactiveLODGroup.SetLODs(lods);
@@ -123,7 +123,7 @@ namespace NorsaVio.Environment.Map.Object.Interactive.Tree
                 lods = new LOD[lodCount];
                 for (var i = 0; i < lodCount; i++)
                 {
-                    lods[i] = new LOD(1f / lodCount, new[] { activeLODs[i] });
+                    lods[i] = new LOD((lodCount - 1f - i) / lodCount, new[] { activeLODs[i] });
                 }
 
                 activeLODGroup.SetLODs(lods);
