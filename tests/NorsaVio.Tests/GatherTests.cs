@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using NorsaVio.Environment.Map.Object.Interactive;
@@ -222,8 +223,10 @@ namespace NorsaVio.Tests
             game.TapWorld(-490, -395);
             game.Until(() => game.Sent("{\"a\":\"ship_in\",\"shid\":1}"), "boarding");
             var ship = Seen<Ship>().Single(s => s.Id == 1).transform;
+            // At a configured speed of ten units a second, five units take half a second.
+            typeof(ShipMoving).GetField("_moveSpeed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ship.GetComponent<ShipMoving>(), 10f);
             Assert.True(Host.Program.Run("axis Vertical 1"));
-            game.Until(() => ship.position.x > -489, "the ship sailing forward");
+            game.Until(() => ship.position.x > -485, "the ship sailing forward at its speed", 3);
             Assert.True(Host.Program.Run("axis Vertical 0"));
             var at = ship.position;
             game.TapWorld(at.x, at.z);

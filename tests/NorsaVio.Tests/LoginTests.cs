@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -63,9 +64,10 @@ namespace NorsaVio.Tests
         }
 
         [Fact]
-        public async Task LoginForm_ShuffledKeypad_Reset_PasswordShown_AndRememberedLoginAndCode()
+        public async Task LoginForm_ShuffledKeypad_Reset_PasswordShown_AndRememberedLoginButNoPasswordNorCode()
         {
             var dataDir = Directory.CreateTempSubdirectory("norsavio-test").FullName;
+            var prefs = Path.Combine(dataDir, "playerprefs.json");
             await using (var game = await Game.StartAsync(dataDir: dataDir))
             {
                 ShowsLoginForm(game);
@@ -95,14 +97,25 @@ namespace NorsaVio.Tests
                 Assert.True(Engine.SetToggle("saveCode", true));
                 Assert.True(Engine.Click("LoginButton"));
                 game.Until(() => game.Sent("\"digpwd\":\"42\""), "the login");
+                var kept = JObject.Parse(File.ReadAllText(prefs));
+                Assert.True((string)kept["login"] == "hero" && kept["password"] == null && kept["code"] == null);
             }
+
+            // A password and a code as an earlier version kept them, in plain text.
+            var old = JObject.Parse(File.ReadAllText(prefs));
+            old["password"] = "secret";
+            old["code"] = "42";
+            File.WriteAllText(prefs, old.ToString());
 
             await using (var game = await Game.StartAsync(dataDir: dataDir))
             {
                 ShowsLoginForm(game);
                 Assert.True(game.Shows("LoginInput = hero") && game.Shows("PasswordInput = ******"));
+                Assert.True(Engine.SetToggle("saveLogin", true) && Engine.SetToggle("saveCode", true));
                 Assert.True(Engine.Click("LoginButton"));
-                game.Until(() => game.Sent("\"login\":\"hero\",\"pwd\":\"secret\",\"digpwd\":\"42\""), "the remembered login");
+                game.Until(() => game.Sent("\"login\":\"hero\",\"pwd\":\"secret\",\"digpwd\":\"42\""), "the login an earlier version kept");
+                var kept = JObject.Parse(File.ReadAllText(prefs));
+                Assert.True((string)kept["login"] == "hero" && kept["password"] == null && kept["code"] == null);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using NorsaVio.UI;
 using NorsaVio.UI.Bag;
 using NorsaVio.UI.Chat;
@@ -88,6 +89,15 @@ namespace NorsaVio.Tests
             game.Until(() => game.Sent("{\"a\":\"bag\",\"type\":\"2\"}") && game.Shows("TypeDropdown = Potions"), "the type list");
             Assert.True(Engine.Click("CollectedItemsButton"));
             Assert.True(game.Shows("Text: Mushroom (3)") && game.Shows("Text: Log (5)") && !game.Shows("Old sword"));
+
+            // A bag without the shield right behind one with it, as after a take-off: the first one's late picture adds nothing.
+            var bag = JArray.Parse(Game.SampleScenario).First(r => (string)r["match"]["a"] == "bag")["send"][0];
+            game.Push(bag.ToString());
+            bag["wear"] = new JArray();
+            game.Push(bag.ToString());
+            await Task.Delay(300);
+            game.Wait(1);
+            Assert.Empty(game.Resolve<BagPanel>().WearContainer.GetComponentsInChildren<BagWearItem>(true));
         }
 
         /// <summary>
@@ -204,9 +214,9 @@ namespace NorsaVio.Tests
             Assert.True(game.Shows("x: 60 y: 60 [102 102]"));
 
             Assert.True(Engine.Click("MinimapButton"));
-            // A bad coordinate's exception is logged, and the game goes on.
+            // A bad coordinate is passed over without an error, and the game goes on.
             var errors = Engine.ErrorCount;
-            Assert.True(Engine.Type("TeleportX", "abc") && Engine.Click("TeleportToButton") && Engine.ErrorCount == errors + 1);
+            Assert.True(Engine.Type("TeleportX", "abc") && Engine.Click("TeleportToButton") && Engine.ErrorCount == errors);
             Assert.True(Engine.Type("TeleportX", "40") && Engine.Type("TeleportY", "-2490"));
             Assert.True(Engine.Click("TeleportToButton"));
             game.Wait(0.5f);

@@ -149,6 +149,9 @@ namespace NorsaVio.Tests
             await using var game = await Game.StartAsync(Game.With(Player(run: 1)));
             game.EnterWorld();
             game.Wait(1.5f);
+            // Setting the switch to the walk that it shows changes nothing.
+            game.Resolve<NorsaVio.UI.UIOverlay>().MoveModeSwitch.SetState(false);
+            Assert.False(Engine.Find("User 1").GetComponent<CharController>().Run);
             Assert.True(Engine.Click("MoveModeSwitch"));
             game.Until(() => game.Sent("{\"a\":\"msg\",\"type\":\"mmode\",\"msg\":{\"mode\":1}}"), "the run mode sent");
             game.TapWorld(40, 47);
@@ -221,6 +224,9 @@ namespace NorsaVio.Tests
             var ranger = Engine.Find("User 2");
             game.Push(Upd("2", 46, 50, 46, 52));
             game.Until(() => Vector3.Distance(ranger.transform.position, new Vector3(46, 0, 52)) < 0.5f, "Ranger's walk");
+            // The label turns its readable side, a text mesh's negative forward, to the camera.
+            var label = Engine.SceneRoots().SelectMany(r => r.GetComponentsInChildren<TextMesh>()).Single(t => t.text == "Ranger").transform;
+            Assert.True(Vector3.Dot(label.forward, label.position - Camera.main.transform.position) > 0);
             game.Push(Msg("mmode", "{\"mode\":1}"));
             game.Push(Upd("2", 46, 52, 46, 60));
             game.Until(() => ranger.GetComponent<Animator>().GetFloat(Animator.StringToHash("Speed")) == 1, "Ranger running");

@@ -29,9 +29,9 @@ namespace NorsaVio.Gameplay
             position.y += _offset; 
             transform.position = position;
             
-            // Points the text's forward at the camera, which suits TextMesh, whose readable side
-            // faces along negative forward.
-            transform.forward = _camera.transform.position - transform.position;
+            // Points the text's forward away from the camera, which suits TextMesh, whose readable
+            // side faces along negative forward.
+            transform.forward = transform.position - _camera.transform.position;
         }
     }
 }

@@ -255,14 +255,14 @@ namespace NorsaVio.UI
         }
 
         /// <summary>
-        /// Needs _magic to be set by a "magic" response. Pressing the button earlier throws on
-        /// _magic.
+        /// Needs _magic to be set by a "magic" response. Pressing the button earlier leaves the list
+        /// empty.
         /// </summary>
         private void UpdateAbils()
         {
             ClearItems();
 
-            if (_magic.abils == null)
+            if (_magic?.abils == null)
                 return;
 
             for (var i = 0; i < _magic.abils.Length; i++)
@@ -297,7 +297,7 @@ namespace NorsaVio.UI
         {
             ClearItems();
 
-            if (_magic.knight == null)
+            if (_magic?.knight == null)
                 return;
 
             for (var i = 0; i < _magic.knight.Length; i++)

@@ -86,15 +86,17 @@ namespace NorsaVio.UI
         {
             var login = LoginInput.text;
             var password = PasswordInput.text;
+            // The password and the code are sent as typed, so no copy of them is kept; one that an
+            // earlier version kept is removed.
             if (saveLogin.isOn)
             {
                 PlayerPrefs.SetString("login", login);
-                PlayerPrefs.SetString("password", password);
+                PlayerPrefs.DeleteKey("password");
             }
 
             if (saveCode.isOn)
             {
-                PlayerPrefs.SetString("code", _code);
+                PlayerPrefs.DeleteKey("code");
             }
             LoginInit?.Invoke(login, password, _code);
         }

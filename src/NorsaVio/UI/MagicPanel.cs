@@ -179,13 +179,13 @@ namespace NorsaVio.UI
         }
 
         /// <summary>
-        /// Needs a prior "magic" response. Otherwise _magic is null and this throws.
+        /// Needs a prior "magic" response. Otherwise _magic is null and the list stays empty.
         /// </summary>
         private void UpdateMagic()
         {
             ClearItems();
 
-            if (_magic.magic == null)
+            if (_magic?.magic == null)
                 return;
 
             for (var i = 0; i < _magic.magic.Length; i++)
@@ -220,7 +220,7 @@ namespace NorsaVio.UI
         {
             ClearItems();
 
-            if (_magic.bm_book == null)
+            if (_magic?.bm_book == null)
                 return;
 
             for (var i = 0; i < _magic.bm_book.Length; i++)
@@ -253,7 +253,7 @@ namespace NorsaVio.UI
         {
             ClearItems();
 
-            if (_magic.mag_book == null)
+            if (_magic?.mag_book == null)
                 return;
 
             for (var i = 0; i < _magic.mag_book.Length; i++)

@@ -61,9 +61,10 @@ namespace NorsaVio.UI
             TeleportButton.onClick.AddListener(() => { Teleported?.Invoke(_selectedPoint); });
             TeleportToButton.onClick.AddListener(() =>
                 {
-                    float x = float.Parse(TeleportX.text);
-                    float y = float.Parse(TeleportY.text);
-                    TeleportedTo?.Invoke(new Vector2(x, y));
+                    if (float.TryParse(TeleportX.text, out var x) && float.TryParse(TeleportY.text, out var y))
+                    {
+                        TeleportedTo?.Invoke(new Vector2(x, y));
+                    }
                 }
             );
         }

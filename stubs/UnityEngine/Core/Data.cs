@@ -99,6 +99,11 @@ namespace UnityEngine
         public static void SetString(string key, string value) => Set(key, new JValue(value ?? ""));
         public static void SetInt(string key, int value) => Set(key, new JValue(value));
         public static void SetFloat(string key, float value) => Set(key, new JValue((double)value));
+        public static void DeleteKey(string key)
+        {
+            Data.Remove(key);
+            Save();
+        }
 
         private static void Set(string key, JValue value)
         {

@@ -30,9 +30,7 @@ namespace NorsaVio.Gameplay.Sailing
                 return;
             }
             
-            // _moveSpeed is not used here, so forward speed is one unit per second times the axis
-            // value.
-            var dir = Vector3.forward * vertical * MyTime.DeltaTime;
+            var dir = Vector3.forward * vertical * _moveSpeed * MyTime.DeltaTime;
             transform.Translate(dir);
             
             var horizontal = Input.GetAxis("Horizontal");

@@ -51,6 +51,7 @@ namespace NorsaVio.UI.Chat
         private const float ItemPictureScale = 2f;
         private int _selectedType;
         private int _selectedItemId;
+        private int _bagUpdates;
         /// <summary>
         /// Item types that can be worn; only these show the Wear button.
         /// </summary>
@@ -192,6 +193,7 @@ namespace NorsaVio.UI.Chat
         private void UpdateBag(BagResponse response)
         {
             ClearBag();
+            var update = ++_bagUpdates;
 
             //Types
             TypeDropdown.AddOptions(response.types.ToList());
@@ -227,9 +229,9 @@ namespace NorsaVio.UI.Chat
                     {
                         _gifProvider.BuildGif(bytes, (texture) =>
                         {
-                            // A reply arriving after another bag update can find the id already
-                            // present; it is skipped.
-                            if (_wearItems.ContainsKey(wear.id))
+                            // A picture that arrives after a newer bag update, or for an id already
+                            // present, is skipped.
+                            if (update != _bagUpdates || _wearItems.ContainsKey(wear.id))
                             {
                                 return;
                             }
@@ -271,7 +273,11 @@ namespace NorsaVio.UI.Chat
                         {
                             _gifProvider.BuildGif(bytes, (texture) =>
                             {
-                                itemObj.Picture.texture = texture;
+                                // The row is gone once a newer bag update has cleared it.
+                                if (itemObj)
+                                {
+                                    itemObj.Picture.texture = texture;
+                                }
                             });
                         });
                     }
@@ -332,6 +338,12 @@ namespace NorsaVio.UI.Chat
             {
                 _gifProvider.BuildGif(bytes, (texture) =>
                 {
+                    // A picture that arrives after another item was picked is dropped.
+                    if (_selectedItemId != id)
+                    {
+                        return;
+                    }
+
                     var picSize = new Vector2(texture.width, texture.height);
                     (ItemPicture.transform as RectTransform).sizeDelta = picSize * ItemPictureScale;
                     ItemPicture.texture = texture;

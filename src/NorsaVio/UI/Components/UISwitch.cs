@@ -35,11 +35,14 @@ namespace NorsaVio.UI.Components
         }
 
         /// <summary>
-        /// Toggles regardless of the argument.
+        /// Changes the state only when it differs from the argument.
         /// </summary>
         public void SetState(bool state)
         {
-            ChangeState();
+            if (_state != state)
+            {
+                ChangeState();
+            }
         }
 
         public void SetEnabled(bool state)

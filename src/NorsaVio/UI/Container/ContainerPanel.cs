@@ -86,7 +86,8 @@ namespace NorsaVio.UI.Container
                             // textures arrive.
                             _resourceProvider.GetResource(item.pic, (bytes) =>
                             {
-                                _gifProvider.BuildGif(bytes, (texture) => { itemObj.Picture.texture = texture; });
+                                // The row is gone once a newer reply has destroyed it.
+                                _gifProvider.BuildGif(bytes, (texture) => { if (itemObj) { itemObj.Picture.texture = texture; } });
                             });
                         }
 						
