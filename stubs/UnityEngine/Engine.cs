@@ -153,6 +153,7 @@ namespace UnityEngine.StandIn
             Input.Reset();
             Screen.Reset();
             Resources.ClearCache();
+            AssetBundle.Loaded.Clear();
             PlayerPrefs.Reload();
         }
 

@@ -38,6 +38,23 @@ namespace NorsaVio.Tests
         }
 
         [Fact]
+        public async Task Ping_RepeatsWhileAnswered_And30SecondsWithNoAnswerShowConnectionLost()
+        {
+            await using var game = await Game.StartAsync();
+            game.EnterWorld();
+            int Pings() => game.Server.Requests.Count(r => r.Contains("\"a\":\"ping\""));
+            game.Until(() => Pings() == 3, "three answered pings", 60);
+            var answered = Time.time;
+            game.Until(() => Time.time > answered + 5, "five more seconds");
+            Assert.False(game.Shows("Connection lost."));
+
+            game.Server.SetScenario("[]");
+            game.Until(() => game.Shows("Connection lost."), "the lost connection dialog", 60);
+            Assert.Equal(30, Time.time - answered, 0);
+            Assert.Equal(4, Pings());
+        }
+
+        [Fact]
         public async Task WorldClock_StartsAtTheServersTime_AndTurnsTheSunMoonLampsAndClouds()
         {
             await using var game = await Game.StartAsync();

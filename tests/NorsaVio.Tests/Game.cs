@@ -37,7 +37,7 @@ namespace NorsaVio.Tests
             return new JArray(rules.Select(JToken.Parse).Concat(list)).ToString();
         }
 
-        public static async Task<Game> StartAsync(string scenario = null, int scene = 1, string dataDir = null, string bundles = null)
+        public static async Task<Game> StartAsync(string scenario = null, int scene = 1, string dataDir = null, string bundles = null, string www = null)
         {
             System.Environment.SetEnvironmentVariable("NORSAVIO_DATA_DIR", dataDir ?? Directory.CreateTempSubdirectory("norsavio-test").FullName);
             Engine.ResetForTests();
@@ -52,7 +52,7 @@ namespace NorsaVio.Tests
             Engine.EchoLog = System.Environment.GetEnvironmentVariable("NORSAVIO_TEST_LOG") == "1";
             var game = new Game
             {
-                Server = await StubServer.StartAsync(0, scenario ?? SampleScenario, bundles ?? Path.Combine(Repo, "src/AssetBundles"), Path.Combine(Repo, "stubs/GameServer/www"))
+                Server = await StubServer.StartAsync(0, scenario ?? SampleScenario, bundles ?? Path.Combine(Repo, "src/AssetBundles"), www ?? Path.Combine(Repo, "stubs/GameServer/www"))
             };
             AppConfig.Config.Host = $"ws://127.0.0.1:{game.Server.Port}/";
             System.Environment.SetEnvironmentVariable("NORSAVIO_WEB_BASE", game.Server.BaseUrl);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -173,18 +174,20 @@ namespace NorsaVio.Tests
         public async Task LoginReply_TeleportInProgress_IsRetried_UntilTheServerLetsThePlayerIn()
         {
             await using var game = await Game.StartAsync(Game.With(Auth("{\"a\":\"auth\",\"err\":\"teleport\"}")));
-            // The server lets the player in a second after the first try; the client retries after five.
-            _ = Task.Run(async () =>
-            {
-                for (var i = 0; i < 2000 && !game.Sent("\"a\":\"auth\""); i++)
-                {
-                    await Task.Delay(10);
-                }
-                await Task.Delay(1000);
-                game.Server.SetScenario(Game.SampleScenario);
-            });
+            // The server lets the player in once the first try is answered; the client retries after five seconds, frames going on.
             game.LogIn();
-            game.Until(() => game.Shows("[ScanButton]") && game.Sent("\"a\":\"list\""), "the world after the retry", 20);
+            game.Until(() => game.Shows("Процесс телепортации"), "the first try's answer");
+            game.Server.SetScenario(Game.SampleScenario);
+            var answered = UnityEngine.Time.time;
+            var frame = Stopwatch.StartNew();
+            var longest = 0L;
+            game.Until(() =>
+            {
+                longest = Math.Max(longest, frame.ElapsedMilliseconds);
+                frame.Restart();
+                return game.Shows("[ScanButton]") && game.Sent("\"a\":\"list\"");
+            }, "the world after the retry", 20);
+            Assert.True(longest < 1000 && UnityEngine.Time.time - answered > 5, $"the longest frame took {longest} ms");
             Assert.Equal(2, game.Server.Requests.Count(r => r.Contains("\"a\":\"auth\"")));
         }
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using NorsaVio.UI;
@@ -140,6 +142,25 @@ namespace NorsaVio.Tests
 
             Assert.True(Engine.Click("_closeButton"));
             Assert.True(game.Shows("[ScanButton]") && !game.Shows("Wolf"));
+        }
+
+        [Fact]
+        public async Task PlayerInfo_APictureThatFailedToLoad_LoadsWhenTheProfileOpensAgain()
+        {
+            var www = Directory.CreateTempSubdirectory("norsavio-www").FullName;
+            var gif = Convert.FromBase64String("R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7");
+            File.WriteAllBytes(Path.Combine(www, "clan.gif"), gif);
+            await using var game = await Game.StartAsync(Game.With(Rule("{\"a\":\"about\"}", "{\"cmd\":\"about\",\"nick\":\"hero\","
+                + "\"AvatarPlayer\":\"late.gif\",\"IconClan\":\"clan.gif\"}")), www: www);
+            game.EnterWorld();
+            Assert.True(Engine.Click("InfoButton"));
+            game.Until(() => game.Shows("_nameValue: hero") && Size("_iconClan") == (1, 1), "the profile and the clan's picture");
+            Assert.Equal((2, 2), Size("_avatarPlayer"));
+
+            // The avatar is on the server now: opening the profile again loads it.
+            File.WriteAllBytes(Path.Combine(www, "late.gif"), gif);
+            Assert.True(Engine.Click("_closeButton") && Engine.Click("InfoButton"));
+            game.Until(() => Size("_avatarPlayer") == (1, 1), "the avatar");
         }
 
         private static (int, int) Size(string picture)

@@ -194,6 +194,26 @@ namespace NorsaVio.Tests
         }
 
         [Fact]
+        public async Task MobileInput_WithNoEventSystem_ADoubleTapActs()
+        {
+            await using var game = await Game.StartAsync();
+            game.EnterWorld();
+            var input = new NorsaVio.Base.MobileInputManager();
+            game.Resolve<Zenject.DiContainer>().Inject(input);
+            var taps = 0;
+            input.ActionTap += _ => taps++;
+            Object.Destroy(Engine.Find("EventSystem"));
+            foreach (var gap in new[] { 1f, 0.2f })
+            {
+                game.Wait(gap);
+                Engine.Tap(new Vector2(100, 100));
+                Engine.RunFrame();
+                input.Tick();
+            }
+            Assert.Equal(1, taps);
+        }
+
+        [Fact]
         public async Task AutoMove_WalksAlongTheRoad_UntilATap()
         {
             await using var game = await Game.StartAsync();

@@ -408,6 +408,8 @@ namespace NorsaVio.Base
             _sessionController.MessageReceived += SessionControllerOnMessageReceived;
             _sessionController.ConnectionError += ShowConnectionLostMessage;
             _sessionController.Connect();
+            _pingSendTs = Time.time;
+            _pingResponseTs = Time.time;
 
             _appFsm.StateChanged += OnAppStateChanged;
             _appFsm.ChangeState(_loadingState);
@@ -887,6 +889,7 @@ namespace NorsaVio.Base
             if (responseObject.a == "ping" && responseObject.Success)
             {
                 _pingResponseTs = Time.time;
+                _countPing = 0f;
             }
 
             if (responseObject.cmd == "msg")
@@ -1181,7 +1184,7 @@ namespace NorsaVio.Base
                     _sessionController.SendMsg(new PingRequest());
                     _countPing++;
                 }
-                if (_countPing < 1f && (Time.time - _pingResponseTs) > 30f)
+                if (_countPing >= 1f && (Time.time - _pingResponseTs) > 30f)
                 {
                     _logger.Log("Connection lost.");
                     ShowConnectionLostMessage("Connection lost.");

@@ -31,8 +31,8 @@ namespace NorsaVio.Base
 
         private bool IsPointerOverUI()
         {
-            if (EventSystem.current && EventSystem.current.IsPointerOverGameObject() ||
-                EventSystem.current.currentSelectedGameObject != null)
+            if (EventSystem.current && (EventSystem.current.IsPointerOverGameObject() ||
+                EventSystem.current.currentSelectedGameObject != null))
                 return true;
 
             return false;

@@ -54,11 +54,14 @@ namespace NorsaVio.Services
             Texture2D texture = new Texture2D(50, 50, TextureFormat.ARGB32, false);
             try
             {
-                texture.LoadImage(bytes);
+                if (!texture.LoadImage(bytes))
+                {
+                    return;
+                }
             }
             catch
             {
-                // If loading throws, the callback is skipped.
+                // If loading fails or throws, the callback is skipped.
                 return;
             }
 

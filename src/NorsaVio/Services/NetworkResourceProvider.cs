@@ -34,24 +34,27 @@ namespace NorsaVio.Services
             }
             _asyncProvider.StartAsync(LoadFile(url, (data) =>
             {
-                // The result is cached even when the request failed, so a failed or null download
-                // is returned for that URL from then on.
-                _cache.Cache(url, data);
+                // Only a download that succeeded is cached, so a failed one is tried again on the
+                // next request for that URL.
+                if (data != null)
+                {
+                    _cache.Cache(url, data);
+                }
                 callback.Invoke(data);
             }));
         }
         
         private IEnumerator LoadFile(string url, Action<byte[]> callback)
         {
-            var request = UnityWebRequest.Get(url);
+            using var request = UnityWebRequest.Get(url);
             request.SendWebRequest();
 
-            // Polls once per frame instead of yielding the request operation. Network errors are
-            // not checked.
+            // Polls once per frame instead of yielding the request operation. A failed request
+            // gives null, not the error page.
             while (!request.isDone)
                 yield return null;
 
-            callback.Invoke(request.downloadHandler.data);
+            callback.Invoke(request.isHttpError || request.isNetworkError ? null : request.downloadHandler.data);
         }
     }
 

@@ -5,6 +5,7 @@
 // {"texture":{"width":w,"height":h}} (blank) or {"manifest":{"<bundle name>":"<hash hex>"}}
 // (an AssetBundleManifest; Unity names it "AssetBundleManifest" in the manifest bundle).
 // Cache: <Application.persistentDataPath>/bundles/<escaped bundle name>/<hash hex>, the bundle file.
+// As in Unity, a bundle stays loaded until Unload, and loading one of the same name meanwhile gives no bundle.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -139,7 +140,24 @@ namespace UnityEngine
             }
         }
 
-        internal static AssetBundle FromAssets(JObject assets, string bundleName) => assets == null ? null : new AssetBundle(assets) { name = bundleName };
+        internal static readonly HashSet<string> Loaded = new HashSet<string>();
+
+        internal static AssetBundle FromAssets(JObject assets, string bundleName)
+        {
+            if (assets == null)
+            {
+                return null;
+            }
+            if (!Loaded.Add(bundleName))
+            {
+                Debug.LogError("The AssetBundle '" + bundleName + "' can't be loaded because another AssetBundle with the same files is already loaded.");
+                return null;
+            }
+            return new AssetBundle(assets) { name = bundleName };
+        }
+
+        // Frees the name for a new load; the assets loaded from the bundle stay usable whatever the flag.
+        public void Unload(bool unloadAllLoadedObjects) => Loaded.Remove(name);
 
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 

@@ -1,4 +1,4 @@
-using System.Threading;
+using System.Collections;
 using System.Collections.Generic;
 using NorsaVio.Base.AppFSM;
 using NorsaVio.Gameplay.Local.Player;
@@ -27,6 +27,7 @@ namespace NorsaVio.Services.Authorization
         [Inject] private readonly OSQualifier _osQualifier;
         [Inject] private readonly MessageConverter.MessageConverter _messageConverter;
         [Inject] private readonly Settings _settings;
+        [Inject] private readonly AsyncProvider _asyncProvider;
 
         /// <summary>
         /// Number of re-sends allowed for a "teleport" error before the error dialog is shown.
@@ -169,11 +170,10 @@ namespace NorsaVio.Services.Authorization
 
             if (_countTryAuth > 0)
             {
-                // Sleep blocks the calling thread for 5 s before re-sending. Up to 6 retries are
-                // made before the dialog appears.
-                Thread.Sleep(5000);
+                // The request is re-sent after 5 s, waited in a coroutine so frames go on. Up to 6
+                // retries are made before the dialog appears.
                 _countTryAuth--;
-                _sessionController.SendMsg(authRequest);
+                _asyncProvider.StartAsync(ResendAuth(authRequest));
             }
             else
             {
@@ -184,6 +184,12 @@ namespace NorsaVio.Services.Authorization
             }
             
             return true;
+        }
+
+        private IEnumerator ResendAuth(AuthRequest authRequest)
+        {
+            yield return new WaitForSeconds(5f);
+            _sessionController.SendMsg(authRequest);
         }
 
         private bool ErrorTeleport(APIResponse response)

@@ -120,6 +120,7 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
             // manifest bundle.
             var manifest = bundleManifest.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
             yield return manifest;
+            bundleManifest.Unload(false);
 
             if (manifest == null)
             {

@@ -138,6 +138,9 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
                 }
             }
             Debug.Log($"{_fullBundleName} count {_bundles.Length}");
+            // The loaded assets stay; the bundle itself is unloaded, so that a later start can load
+            // it again.
+            bundleIn.Unload(false);
             bundleIn = null;
             // Once this version has loaded, older cached versions of the same bundle are deleted
             // to free disk space.
