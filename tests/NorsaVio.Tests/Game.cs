@@ -71,7 +71,7 @@ namespace NorsaVio.Tests
             while (!condition())
             {
                 Assert.True(DateTime.UtcNow < end, $"timed out waiting for {what}\n{Engine.DumpScreen()}\n{string.Join("\n", Server.Requests)}");
-                Engine.RunFrame();
+                Frame();
                 Thread.Sleep(2);
             }
         }
@@ -83,7 +83,20 @@ namespace NorsaVio.Tests
         {
             for (var t = 0f; t < seconds; t += 1f / 30)
             {
-                Engine.RunFrame();
+                Frame();
+            }
+        }
+
+        /// <summary>
+        /// One frame. While a ping that the server got has no reply in the client's log yet, frames keep to real time, as
+        /// in the game, so that a slow way over the loopback can't outlast the client's 30-second check in fast game time.
+        /// </summary>
+        private void Frame()
+        {
+            Engine.RunFrame();
+            if (Server.Requests.Count(r => r.Contains("\"a\":\"ping\"")) > LoggingManager.ListLogs.Count(l => l.StartsWith("Response: ") && l.Contains("\"a\":\"ping\"")))
+            {
+                Thread.Sleep(33);
             }
         }
 
