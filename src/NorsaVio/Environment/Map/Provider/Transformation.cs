@@ -33,7 +33,7 @@ namespace NorsaVio.Environment.Map.Provider
         {
             // The range is shifted by half a tile, so with a tile side of 5 and a map of 5000 it
             // runs from -2502.5 to 2497.5.
-            var halfTileSide = (float)_tileSide / 2f;
+            var halfTileSide = _tileSide / 2f;
             var halfTiledMapSize = _mapSize / 2f;
             _mapMinValue = -halfTiledMapSize - halfTileSide;
             _mapMaxValue = halfTiledMapSize - halfTileSide;
@@ -80,7 +80,7 @@ namespace NorsaVio.Environment.Map.Provider
         /// 3.Умножить на длину второго диапазона, таким образом мы получаем координату в нашем новом диапазоне (например, от 0 до 15 или – 50 до 50 и т.д.);
         /// 4.Сдвигать (прибавлять) на начало нового диапазона.
         /// </summary>
-        private float CoordinateTransformation(float value, float @from1, float to1, float @from2, float to2)
+        private float CoordinateTransformation(float value, float from1, float to1, float from2, float to2)
             => (value - from1) / (to1 - from1) * (to2 - from2) + from2;
     }
 }
