@@ -85,22 +85,22 @@ namespace NorsaVio.Environment.Weather
             DynamicGI.UpdateEnvironment();
 
 
-            foreach(var cosmonObjetc in stars)
+            foreach(var star in stars)
             {
-                if (cosmonObjetc.Material != null)
+                if (star.Material != null)
                 {
                     // Star alpha is the inverse of sun intensity, so stars fade out as the sun
                     // brightens.
-                    cosmonObjetc.Material.color = new Color(1, 1, 1, 1 - sunDayIntensity.Evaluate(state));
+                    star.Material.color = new Color(1, 1, 1, 1 - sunDayIntensity.Evaluate(state));
                 }
             }
 
-            foreach (var cosmonObjetc in clouds)
+            foreach (var cloud in clouds)
             {
-                if (cosmonObjetc.Material != null)
+                if (cloud.Material != null)
                 {
                     // Cloud alpha follows sun intensity, so clouds fade at night.
-                    cosmonObjetc.Material.color = new Color(1, 1, 1, sunDayIntensity.Evaluate(state));
+                    cloud.Material.color = new Color(1, 1, 1, sunDayIntensity.Evaluate(state));
                 }
             }
 
@@ -114,13 +114,13 @@ namespace NorsaVio.Environment.Weather
         public void SetStorm(float state)
         {
             weatherSkybox.Lerp(daySkybox, stormSkybox, state);
-            foreach (var cloudObjetc in clouds)
+            foreach (var cloud in clouds)
             {
-                if (cloudObjetc.Material != null)
+                if (cloud.Material != null)
                 {
-                    if (cloudObjetc.Material.shader.name.ToLower().Contains("standard"))
+                    if (cloud.Material.shader.name.ToLower().Contains("standard"))
                     {
-                        cloudObjetc.Material.SetColor("_EmissionColor", Color.Lerp(Color.gray, new Color(0,0,0), state));
+                        cloud.Material.SetColor("_EmissionColor", Color.Lerp(Color.gray, new Color(0,0,0), state));
                     }
                 }
             }

@@ -57,9 +57,9 @@ namespace NorsaVio.Environment.Map.Provider
         /// </summary>
         public Vector2Int WorldToTilePos(Vector3 pos)
         {
-            var chunkPosX = pos.x / _tileSide;
-            var chunkPosZ = pos.z / _tileSide;
-            return new Vector2Int(Mathf.RoundToInt(chunkPosX), Mathf.RoundToInt(chunkPosZ));
+            var tilePosX = pos.x / _tileSide;
+            var tilePosZ = pos.z / _tileSide;
+            return new Vector2Int(Mathf.RoundToInt(tilePosX), Mathf.RoundToInt(tilePosZ));
         }
 
         public Vector3 ChunkToWorldPos(Vector2Int chunkPos)

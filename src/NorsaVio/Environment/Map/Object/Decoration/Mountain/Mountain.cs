@@ -18,8 +18,8 @@ namespace NorsaVio.Environment.Map.Object.Decoration.Mountain
             _bounds = new Bounds();
             foreach (var tile in tiles)
             {
-                var meshCollider = tile.GetComponentInChildren<MeshRenderer>();
-                _bounds.Encapsulate(meshCollider.bounds);
+                var meshRenderer = tile.GetComponentInChildren<MeshRenderer>();
+                _bounds.Encapsulate(meshRenderer.bounds);
             }
 
             // Y is raised by the bounds height plus a small random offset.

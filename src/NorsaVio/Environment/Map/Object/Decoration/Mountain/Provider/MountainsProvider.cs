@@ -48,8 +48,8 @@ namespace NorsaVio.Environment.Map.Object.Decoration.Mountain.Provider
             var type = int.Parse(words[0]);
             var subtype = int.Parse(words[1]);
             var posX = int.Parse(words[2]);
-            var posY = int.Parse(words[3]);
-            return new MountainConfig(new Vector3(posX, 0f, posY), type, subtype);
+            var posZ = int.Parse(words[3]);
+            return new MountainConfig(new Vector3(posX, 0f, posZ), type, subtype);
         }
     }
 }
