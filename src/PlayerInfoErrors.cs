@@ -35,8 +35,7 @@ public class PlayerInfoErrors
     /// </summary>
     private bool ErrorPlayerNotifications(APIResponse response)
     {
-        string errMessage = string.Empty;
-        errMessage = _messageConverter.TryConvertMessage(response.err);
+        string errMessage = _messageConverter.TryConvertMessage(response.err);
 
         if (response.err == errMessage)
         {

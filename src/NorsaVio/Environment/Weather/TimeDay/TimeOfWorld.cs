@@ -70,8 +70,7 @@ namespace NorsaVio.Environment.Weather.TimeDay
             string serviceDate = webRequest.GetResponseHeaders()["Date"];
             // On a parse failure, dateTime is default(DateTime), midnight, and the clock still
             // starts from it.
-            var unused = DateTime.TryParse(serviceDate, out var dateTime);
-            if (!unused)
+            if (!DateTime.TryParse(serviceDate, out var dateTime))
             {
                 Debug.LogWarning($"{serviceDate} : failed to parse.");
             }
