@@ -1,7 +1,6 @@
 using NorsaVio.UI;
 using NorsaVio.Battle;
 using NorsaVio.Gameplay;
-using NorsaVio.UI;
 using NorsaVio.UI.Battle;
 using NorsaVio.UI.Chat;
 using Zenject;

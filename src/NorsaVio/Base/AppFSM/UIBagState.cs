@@ -2,7 +2,6 @@ using UnityEngine;
 using NorsaVio.Base.AppFSM;
 using NorsaVio.UI;
 using NorsaVio.UI.Chat;
-using NorsaVio.UI;
 using NorsaVio.UI.Battle;
 using Zenject;
 using NorsaVio.Battle;

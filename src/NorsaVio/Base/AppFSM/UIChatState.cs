@@ -1,7 +1,6 @@
 using NorsaVio.Base.AppFSM;
 using NorsaVio.UI;
 using NorsaVio.UI.Chat;
-using NorsaVio.UI;
 using NorsaVio.UI.Battle;
 using Zenject;
 using NorsaVio.Battle;

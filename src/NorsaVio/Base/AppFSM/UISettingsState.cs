@@ -1,6 +1,5 @@
 using NorsaVio.UI;
 using NorsaVio.UI.Chat;
-using NorsaVio.UI;
 using NorsaVio.UI.Battle;
 using Zenject;
 using NorsaVio.Battle;
