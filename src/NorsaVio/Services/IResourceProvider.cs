@@ -10,6 +10,6 @@ namespace NorsaVio.Services
     /// </summary>
     public interface IResourceProvider
     {
-        void GetResource(string url, System.Action<byte[]> callback);
+        void GetResource(string url, Action<byte[]> callback);
     }
 }

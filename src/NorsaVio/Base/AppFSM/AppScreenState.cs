@@ -42,7 +42,7 @@ namespace NorsaVio.Base.AppFSM
         [Inject]
         private readonly AbilsPanel _abilsPanel;
         [Inject]
-        private readonly NorsaVio.UI.CraftProgressPanel _craftProgress;
+        private readonly CraftProgressPanel _craftProgress;
 
         public void Enter()
         {
@@ -91,15 +91,15 @@ namespace NorsaVio.Base.AppFSM
         [Inject]
         private readonly IBattleVisualizer _battleVisualizer;
         [Inject]
-        private readonly NorsaVio.UI.Container.ContainerPanel _container;
+        private readonly ContainerPanel _container;
         [Inject]
-        private readonly NorsaVio.UI.ProgressVisualizerPanel _progressVisualizer;
+        private readonly ProgressVisualizerPanel _progressVisualizer;
         [Inject]
-        private readonly NorsaVio.UI.Container.QuestPanel _questPanel;
+        private readonly QuestPanel _questPanel;
         [Inject]
         private readonly AbilsPanel _abilsPanel;
         [Inject]
-        private readonly NorsaVio.UI.CraftProgressPanel _craftProgress;
+        private readonly CraftProgressPanel _craftProgress;
 
         public void Enter()
         {
@@ -135,7 +135,7 @@ namespace NorsaVio.Base.AppFSM
         [Inject]
         private readonly MagicPanel _magicPanel;
         [Inject]
-        private readonly NorsaVio.UI.Container.ContainerPanel _container;
+        private readonly ContainerPanel _container;
         [Inject]
         private readonly AbilsPanel _abilsPanel;
         [Inject]
@@ -197,7 +197,7 @@ namespace NorsaVio.Base.AppFSM
         [Inject]
         private readonly IBattleVisualizer _battleVisualizer;
         [Inject]
-        private readonly NorsaVio.UI.Container.ContainerPanel _container;
+        private readonly ContainerPanel _container;
         [Inject]
         private readonly AbilsPanel _abilsPanel;
 
@@ -240,7 +240,7 @@ namespace NorsaVio.Base.AppFSM
         [Inject]
         private readonly MagicPanel _magicPanel;
         [Inject]
-        private readonly NorsaVio.UI.Container.ContainerPanel _container;
+        private readonly ContainerPanel _container;
         [Inject]
         private readonly AbilsPanel _abilsPanel;
         
@@ -274,7 +274,7 @@ namespace NorsaVio.Base.AppFSM
     public class CraftProgressState : IAppState
     {
         [Inject]        
-        private readonly NorsaVio.UI.CraftProgressPanel _progressVisualizer;
+        private readonly CraftProgressPanel _progressVisualizer;
         [Inject]
         private readonly UIOverlay _uiOverlay;
 
