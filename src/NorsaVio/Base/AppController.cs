@@ -843,8 +843,7 @@ namespace NorsaVio.Base
             if (responseObject.a == "scan" && responseObject.Success)
             {
                 _scanResult = message.GetResponseOfType<ScanResponse>();
-                ProgressState progressState = _progressState;
-                _appFsm.ChangeState(progressState);
+                _appFsm.ChangeState(_progressState);
                 _progressVisualizer.StartProgress("ИДЕТ\nПОИСК", _scanResult.tm);
             }
 

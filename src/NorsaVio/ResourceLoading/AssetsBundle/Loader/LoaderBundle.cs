@@ -66,8 +66,7 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
             Hash128 hashSize = manifest.GetAssetBundleHash(_fullBundleName);
             var cachedBundle = new CachedAssetBundle(cachePathFile, hashSize);
 
-            bool haveInCache = Caching.IsVersionCached(cachedBundle);
-            if (haveInCache)
+            if (Caching.IsVersionCached(cachedBundle))
             {
                 yield break;
             }
@@ -192,8 +191,7 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
             Debug.Log($"File content: {fileContent}");
             // Names are separated by ':'. Each name's position in this list is the index used by
             // GetObject.
-            var names = fileContent.Split(':');
-            return names;
+            return fileContent.Split(':');
         }
 
         protected void TryClearOtherCachedVersions(CachedAssetBundle cachedBundle)
