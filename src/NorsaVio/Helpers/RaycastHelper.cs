@@ -17,7 +17,7 @@ namespace NorsaVio.Helpers
         public static void SnapToGround(ref Vector3 pos)
         {
             var raycastAll = Physics.RaycastAll(pos + Vector3.up * 10, -Vector3.up);
-            var closetPoint = Vector3.zero;
+            var closestPoint = Vector3.zero;
             var distance = float.MaxValue;
             
             for (int i = 0; i < raycastAll.Length; i++)
@@ -27,11 +27,11 @@ namespace NorsaVio.Helpers
                     if (raycastAll[i].distance < distance)
                     {
                         distance = raycastAll[i].distance;
-                        closetPoint = raycastAll[i].point;
+                        closestPoint = raycastAll[i].point;
                     }
                 }
             }
-            pos.y = closetPoint.y;
+            pos.y = closestPoint.y;
         }
 
         public static Tile GetTile(Vector3 pos)

@@ -62,12 +62,12 @@ namespace NorsaVio.Services.Authorization
         private void PlayerDataProcessing(AuthResponse response)
         {
             // Any value other than "m" is treated as false.
-            var sex = response.info.sex == "m";
+            var male = response.info.sex == "m";
             var level = response.info.acclvl;
-            var walk0 = float.Parse(response.walk[0], _settings.NumberFormat);
-            var walk1 = float.Parse(response.walk[1], _settings.NumberFormat);
+            var maxRunTime = float.Parse(response.walk[0], _settings.NumberFormat);
+            var walkTime = float.Parse(response.walk[1], _settings.NumberFormat);
 
-            _localPlayer.PlayerData = new PlayerData(response.uid, response.info.rc, sex, level, walk0, walk1);
+            _localPlayer.PlayerData = new PlayerData(response.uid, response.info.rc, male, level, maxRunTime, walkTime);
         }
 
         private void SpawnDataProcessing(AuthResponse response)

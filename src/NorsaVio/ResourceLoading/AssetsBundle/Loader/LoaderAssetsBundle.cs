@@ -161,8 +161,8 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
                 // missing and the only choice is to quit.
                 if ((ulong)diskAvailableSpace < downloadSizeMb)
                 {
-                    var freeMegaBytes = downloadSizeMb - (ulong)diskAvailableSpace;
-                    _message = _messageFactory.Create($"На устройстве не хватает {freeMegaBytes}mb. Освободите пожалуйста место для скачивания.",
+                    var missingMegabytes = downloadSizeMb - (ulong)diskAvailableSpace;
+                    _message = _messageFactory.Create($"На устройстве не хватает {missingMegabytes}mb. Освободите пожалуйста место для скачивания.",
                     new[] { new MessageDialogButton.MessageButtonConfig("Хорошо", Application.Quit) });
                 }
                 else

@@ -63,8 +63,8 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
             string cachePathFile = _pathCache + _fullBundleName;
             // The manifest hash is the cache version key, so a changed hash counts as a new
             // download.
-            Hash128 hashSize = manifest.GetAssetBundleHash(_fullBundleName);
-            var cachedBundle = new CachedAssetBundle(cachePathFile, hashSize);
+            Hash128 bundleHash = manifest.GetAssetBundleHash(_fullBundleName);
+            var cachedBundle = new CachedAssetBundle(cachePathFile, bundleHash);
 
             if (Caching.IsVersionCached(cachedBundle))
             {
@@ -90,8 +90,8 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
         public IEnumerator TryDownloadAssetBundle(AssetBundleManifest manifest)
         {
             var cachePathFile = _pathCache + _fullBundleName;
-            Hash128 hashSize = manifest.GetAssetBundleHash(_fullBundleName);
-            var cachedBundle = new CachedAssetBundle(cachePathFile, hashSize);
+            Hash128 bundleHash = manifest.GetAssetBundleHash(_fullBundleName);
+            var cachedBundle = new CachedAssetBundle(cachePathFile, bundleHash);
             DisplayProcessType(cachedBundle);
 
             using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(_fullUri, cachedBundle);
