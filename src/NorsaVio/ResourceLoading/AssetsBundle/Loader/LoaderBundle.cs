@@ -63,11 +63,10 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
             string cachePathFile = _pathCache + _fullBundleName;
             // The manifest hash is the cache version key, so a changed hash counts as a new
             // download.
-            Hash128 hashSize = manifest.GetAssetBundleHash(_fullBundleName);
-            var cachedBundle = new CachedAssetBundle(cachePathFile, hashSize);
+            Hash128 bundleHash = manifest.GetAssetBundleHash(_fullBundleName);
+            var cachedBundle = new CachedAssetBundle(cachePathFile, bundleHash);
 
-            bool haveInCache = Caching.IsVersionCached(cachedBundle);
-            if (haveInCache)
+            if (Caching.IsVersionCached(cachedBundle))
             {
                 yield break;
             }
@@ -91,8 +90,8 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
         public IEnumerator TryDownloadAssetBundle(AssetBundleManifest manifest)
         {
             var cachePathFile = _pathCache + _fullBundleName;
-            Hash128 hashSize = manifest.GetAssetBundleHash(_fullBundleName);
-            var cachedBundle = new CachedAssetBundle(cachePathFile, hashSize);
+            Hash128 bundleHash = manifest.GetAssetBundleHash(_fullBundleName);
+            var cachedBundle = new CachedAssetBundle(cachePathFile, bundleHash);
             DisplayProcessType(cachedBundle);
 
             using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(_fullUri, cachedBundle);
@@ -192,8 +191,7 @@ namespace NorsaVio.ResourceLoading.AssetsBundle.Loader
             Debug.Log($"File content: {fileContent}");
             // Names are separated by ':'. Each name's position in this list is the index used by
             // GetObject.
-            var names = fileContent.Split(':');
-            return names;
+            return fileContent.Split(':');
         }
 
         protected void TryClearOtherCachedVersions(CachedAssetBundle cachedBundle)
