@@ -58,7 +58,7 @@ namespace NorsaVio.Battle
 
         public void Turn(TurnData data)
         {
-            var request = new TurnRequest { enemy = this._selectedPlayerId, bid = this._bid };
+            var request = new TurnRequest { enemy = _selectedPlayerId, bid = _bid };
             BuildTurnRequest(request, "at", 0, data.LeftHit);
             BuildTurnRequest(request, "at", 1, data.RightHit);
             BuildTurnRequest(request, "bl", 0, data.LeftBlock);
@@ -70,7 +70,7 @@ namespace NorsaVio.Battle
 
         public void Capitulate()
         {
-            var request = new CapitulateRequest { bid = this._bid };
+            var request = new CapitulateRequest { bid = _bid };
 
             _sessionController.SendMsg(request);
         }

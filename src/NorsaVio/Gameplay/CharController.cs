@@ -91,7 +91,7 @@ namespace NorsaVio.Gameplay
         public void SetData(string name, string uid, bool setUserLabel)
         {
             Uid = uid;
-            this.gameObject.name = $"User {uid}";
+            gameObject.name = $"User {uid}";
             if (setUserLabel)
             {
                 var prefab = Resources.Load<CharacterLabel>("Prefabs/CharacterLabel");

@@ -138,7 +138,7 @@ namespace NorsaVio.UI
             if (show)
             {
                 // The request always asks for the local player's own profile.
-                _sessionController.SendMsg((string)(APIRequest)new PlayerInfoRequest
+                _sessionController.SendMsg(new PlayerInfoRequest
                 {
                     type = "person",
                     person_id = _localPlayer.PlayerData.Uid

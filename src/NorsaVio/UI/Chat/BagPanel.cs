@@ -239,7 +239,7 @@ namespace NorsaVio.UI.Chat
                             var bagItem = Instantiate(WearItem, WearContainer);
                             bagItem.Init(wear.id, wear.type, wear.name, wear.desc, texture, wear.pos.w, wear.pos.h, wear.pos.x, wear.pos.y, wear.pos.z);
                             bagItem.Clicked += WearItemClicked;
-                            _wearItems.Add(wear.id, bagItem);;
+                            _wearItems.Add(wear.id, bagItem);
                         });
                     });
                 }
