@@ -89,7 +89,7 @@ namespace NorsaVio.UI.Battle
             }
             _players.Clear();
 
-            UIBattlePlayer slctdPlayer = null;
+            UIBattlePlayer selectedPlayer = null;
 
             // The first match wins. A player with the remembered id is picked; otherwise the first
             // player with sd != 0 is picked.
@@ -124,19 +124,19 @@ namespace NorsaVio.UI.Battle
 
                 if (player.id == _prevSelectedPlayerId)
                 {
-                    slctdPlayer = playerView;
+                    selectedPlayer = playerView;
                 }
 
-                if (slctdPlayer == null && player.sd != 0)
+                if (selectedPlayer == null && player.sd != 0)
                 {
-                    slctdPlayer = playerView;
+                    selectedPlayer = playerView;
                 }
             }
             // Re-selecting here also notifies the controller, and it refreshes
             // _prevSelectedPlayerId.
-            if (slctdPlayer != null)
+            if (selectedPlayer != null)
             {
-                PlayerClicked(slctdPlayer);
+                PlayerClicked(selectedPlayer);
             }
         }
 

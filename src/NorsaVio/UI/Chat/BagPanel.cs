@@ -104,12 +104,12 @@ namespace NorsaVio.UI.Chat
             //Take off
             TakeOffButton.onClick.AddListener(delegate
             {
-                var bagWearRequest = new BagTakeOffRequest()
+                var bagTakeOffRequest = new BagTakeOffRequest()
                 {
                     item_id = _selectedItemId.ToString()
                 };
 
-                _sessionController.SendMsg(bagWearRequest);
+                _sessionController.SendMsg(bagTakeOffRequest);
                 TypeSelected(_selectedType);
             });
 
