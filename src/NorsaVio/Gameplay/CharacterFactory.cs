@@ -78,12 +78,11 @@ namespace NorsaVio.Gameplay
 
         public CharController Create(int race, int acclvl, bool male)
         {
-            var obj = _settings.GetRace(race).GetPrefab(male, acclvl);
+            var prefab = _settings.GetRace(race).GetPrefab(male, acclvl);
             // Going through the container lets injected fields such as the camera be filled on the
             // new character.
-            var ps = _container.InstantiatePrefab(obj)
+            return _container.InstantiatePrefab(prefab)
                 .GetComponent<CharController>();
-            return ps;
         }
     }
 }

@@ -68,8 +68,7 @@ namespace NorsaVio.UI
             {
                 if (res.Success)
                 {
-                    var response = APIResponse.GetResponseOfType<MagicResponse>(message);
-                    _magic = response;
+                    _magic = APIResponse.GetResponseOfType<MagicResponse>(message);
                     
                     UpdateAbils();
                 }

@@ -57,8 +57,7 @@ namespace NorsaVio.UI
             {
                 if (res.Success)
                 {
-                    var response = APIResponse.GetResponseOfType<MagicResponse>(message);
-                    _magic = response;
+                    _magic = APIResponse.GetResponseOfType<MagicResponse>(message);
 
                     // A new magic response always shows the item list, whichever tab was open.
                     UpdateMagic();
